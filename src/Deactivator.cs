@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class Deactivator : MonoBehaviour
+{
+    public void Hide()
+    {
+        gameObject.SetActive(false);
+    }
+}
