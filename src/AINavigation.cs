@@ -93,7 +93,7 @@ public class AINavigation : MonoBehaviour
     }
 
     //Starts to navigate to a walk point.
-    public void MoveTo(Vector3 walkPoint, bool prepareBefore, float waitTimeAfterDestination)
+    public void MoveTo(Vector3 walkPoint, bool prepareBefore, float waitTimeAfterDestination = 0)
     {
         //Prepare before moving if specified.
         if (!_isPreparingToMove & prepareBefore)

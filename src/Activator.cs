@@ -200,6 +200,6 @@ public class Activator : MonoBehaviour
 
     private void TurnOn(int damage, Vector3 direction, Vector3 power, float recoverTime)
     {
-       
+        TurnOn();
     }
 }

@@ -43,7 +43,7 @@ public class Collectible : MonoBehaviour
 
     private void Collect()
     {
-        gameObject.SetActive(gameObject);
+        gameObject.SetActive(false);
     }
 
     private void OnTriggerEnter(Collider col)

@@ -61,7 +61,7 @@ public class Interactor : MonoBehaviour
     /// <summary>
     /// Emit a sphere cast, testing for valid objects to interact with.
     /// </summary>
-    public void Emit(out Collider[] cols, LayerMask ignoreLayer, QueryTriggerInteraction checkTrigger)
+    public void Emit(out Collider[] cols, LayerMask ignoreLayer = default, QueryTriggerInteraction checkTrigger = QueryTriggerInteraction.UseGlobal)
     {
         // Get colliders
         Collider[] colliders = new Collider[10];

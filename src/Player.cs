@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using UnityEngine.VFX;
 using UnityEngine.Playables;
 using UnityEngine.SceneManagement;
+using PelneNix.Movement;
 
 [RequireComponent(typeof(Animator))]
 [RequireComponent(typeof(CapsuleCollider))]
@@ -754,7 +755,7 @@ public class Player : MonoBehaviour
     }
 
     //Items
-    public void ManageLoadout(string action, Collider col)
+    public void ManageLoadout(string action, Collider col = null)
     {
         if (action.Equals("Drop"))
         {

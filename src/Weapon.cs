@@ -437,7 +437,7 @@ public class Weapon : MonoBehaviour
             _currentPower = MinPower;
         }
     }
-    public void FireHold(float multiplier)
+    public void FireHold(float multiplier = 1)
     {
         if (_canShoot && _currentAmmo > 0)
         {

@@ -1,6 +1,4 @@
 using System.Collections.Generic;
-using PelneNix.UI;
-using PelneNix.Utilities;
 using UnityEngine;
 using Unity.Cinemachine;
 

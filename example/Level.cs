@@ -1,0 +1,213 @@
+// The level, built in code as Unity would load it from the game's scene: the managers, the camera
+// rig, the player rig, the HUD, a ground, the end waypoint and the pools the player uses. Art is
+// blank: clips, sprites and controllers are empty placeholders.
+using System.Collections.Generic;
+using PelneNix.Movement;
+using TMPro;
+using Unity.Cinemachine;
+using UnityEngine;
+using UnityEngine.Animations.Rigging;
+using UnityEngine.Playables;
+using UnityEngine.Timeline;
+using UnityEngine.UI;
+using UnityEngine.VFX;
+
+public static class Level
+{
+    public const string Name = "Level";
+
+    // The intro the scene's director plays on awake; its end gives the player control.
+    public const float IntroLength = 1.5f;
+
+    public static void Register() => Host.AddScene(Name, Build);
+
+    #region Building
+
+    public static GameObject Make(string name, Transform parent = null, Vector3 position = default, string layer = "Default")
+    {
+        var go = new GameObject(name);
+        go.layer = LayerMask.NameToLayer(layer);
+        if (parent != null) go.transform.SetParent(parent, false);
+        go.transform.localPosition = position;
+        return go;
+    }
+
+    public static T Add<T>(GameObject go, params (string field, object value)[] fields) where T : Component
+    {
+        T c = go.AddComponent<T>();
+        foreach (var (field, value) in fields) Host.Set(c, field, value);
+        return c;
+    }
+
+    public static BoxCollider Box(GameObject go, Vector3 size, bool trigger = false)
+    {
+        var box = go.AddComponent<BoxCollider>();
+        box.size = size;
+        box.isTrigger = trigger;
+        return box;
+    }
+
+    static GameObject Screen(string name, Transform hud)
+    {
+        var go = Make(name, hud);
+        go.SetActive(false);
+        return go;
+    }
+
+    static TextMeshProUGUI Text(string name, Transform parent, string text = "")
+    {
+        var t = Make(name, parent).AddComponent<TextMeshProUGUI>();
+        t.text = text;
+        return t;
+    }
+
+    #endregion
+
+    static void Build()
+    {
+        var prefabs = Make("Prefabs");
+        prefabs.SetActive(false);
+
+        // Managers
+        var game = Add<GameManager>(Make("Game Manager"));
+        var input = Add<InputManager>(Make("Input Manager"));
+        var ui = Add<UIManager>(Make("UI Manager"));
+        var directorObject = Make("Director");
+        var playable = directorObject.AddComponent<PlayableDirector>();
+        var director = Add<Director>(directorObject, ("_dir", playable), ("_cutscenes", new List<TimelineAsset>()));
+        var pooler = Add<ObjectPooler>(Make("Object Pooler"), ("_pools", new List<ObjectPooler.Pool>()));
+        foreach (var effect in new[] { "Smoke Land", "Smoke Poof", "Impact" })
+            pooler._pools.Add(new ObjectPooler.Pool { prefab = Make(effect, prefabs.transform), size = 5 });
+        Add<AIManager>(Make("AI Manager"));
+
+        // Camera rig: the main camera with the brain, and the player camera under a pivot
+        var cameraObject = Make("Camera", null, new Vector3(0, 3, -6));
+        cameraObject.tag = "MainCamera";
+        var camera = cameraObject.AddComponent<Camera>();
+        var brain = cameraObject.AddComponent<CinemachineBrain>();
+        Host.Set(director, "_brain", brain);
+        var pivot = Make("Camera Pivot", null, new Vector3(0, 1.5f, 0));
+        var playerCamera = Make("Player Camera", pivot.transform, new Vector3(0, 1.5f, -6));
+        var cineCamera = playerCamera.AddComponent<CinemachineCamera>();
+        cineCamera.Priority = 1;
+        playerCamera.AddComponent<CinemachineOrbitalFollow>();
+        playerCamera.AddComponent<CinemachineCameraOffset>();
+        var axisController = playerCamera.AddComponent<CinemachineInputAxisController>();
+        var cameraImpulse = playerCamera.AddComponent<CinemachineImpulseSource>();
+        Host.Set(input, "_axisController", axisController);
+
+        // Player rig
+        var player = Make("Player", null, Vector3.zero, "Player");
+        var p = player.transform;
+        var hips = Make("Hips", p, new Vector3(0, 1, 0));
+        var hand = Make("Hand", p, new Vector3(0.4f, 1.2f, 0.3f));
+        var holdingPoint = Make("Holding Point", hand.transform);
+        var aimTarget = Make("Aim Target", p, new Vector3(0, 1.5f, 10));
+        var defaultTarget = Make("Default Target", p, new Vector3(0, 1.5f, 10));
+        var aimRig = Make("Aim Rig", p);
+        var aimConstraint = aimRig.AddComponent<MultiAimConstraint>();
+        var handConstraint = Make("Hand Rig", p).AddComponent<TwoBoneIKConstraint>();
+        var frontChecker = Add<Interactor>(Make("Front Checker", p, new Vector3(0, 1, 0.8f), "Player"));
+        var triggerChecker = Add<Interactor>(Make("Trigger Checker", p, new Vector3(0, 1, 0), "Player"));
+        var fist = Add<Interactor>(Make("Fist", p, new Vector3(0, 1.2f, 0.7f), "Player"));
+        var smokeTrail = Make("Smoke Trail", p).AddComponent<VisualEffect>();
+        var deathCamTarget = Make("Death Cam Target", p, new Vector3(0, 1, 0));
+        var runningSound = Make("Running Sound", p).AddComponent<AudioSource>();
+        var landingSound = Make("Landing Sound", p).AddComponent<AudioSource>();
+
+        var playerComponent = player.AddComponent<Player>();
+        var body = player.GetComponent<Rigidbody>();
+        body.isKinematic = true;
+        var capsule = player.GetComponent<CapsuleCollider>();
+        capsule.height = 2;
+        capsule.radius = 0.5f;
+        capsule.center = new Vector3(0, 1, 0);
+        player.GetComponent<Animator>().runtimeAnimatorController = new AnimatorOverrideController();
+        Host.Set(playerComponent, "_camera", cineCamera);
+        Host.Set(playerComponent, "_impulse", cameraImpulse);
+        Host.Set(playerComponent, "_frontChecker", frontChecker);
+        Host.Set(playerComponent, "_triggerChecker", triggerChecker);
+        Host.Set(playerComponent, "_smokeTrail", smokeTrail);
+        Host.Set(playerComponent, "_deathCamTarget", deathCamTarget);
+        Host.Set(playerComponent, "_runningSound", runningSound);
+        Host.Set(playerComponent, "_landingSound", landingSound);
+        Host.Set(player.GetComponent<Health>(), "_maxHealth", 6);
+        Host.Set(player.GetComponent<Health>(), "_maxLife", 3);
+        Host.Set(player.GetComponent<Weapon>(), "_contactPoints", new List<Interactor> { fist });
+        Host.Set(player.GetComponent<Weapon>(), "_canShoot", false);
+        Host.Set(player.GetComponent<Loadout>(), "_hand", hand.transform);
+        Host.Set(player.GetComponent<Loadout>(), "_holdingPoint", holdingPoint.transform);
+        var aimer = player.GetComponent<Aimer>();
+        Host.Set(aimer, "_camera", camera);
+        Host.Set(aimer, "_target", aimTarget.transform);
+        Host.Set(aimer, "_defaultTarget", defaultTarget.transform);
+        Host.Set(aimer, "_aimConstraint", aimConstraint);
+        Host.Set(aimer, "_rHandConstraint", handConstraint);
+        var ragdoll = player.GetComponent<Ragdoll>();
+        ragdoll._ragdoll = hips;
+        ragdoll._hipBone = hips.transform;
+        var animatorController = player.GetComponent<AnimatorController>();
+        Host.Set(animatorController, "_defaultAnimator", new AnimatorOverrideController());
+        Host.Set(animatorController, "_hasBlasterAnimator", new AnimatorOverrideController());
+
+        // Camera controller, on the player camera, following the player
+        var cameraController = Add<CameraController>(playerCamera, ("_pivot", pivot.transform), ("_target", p));
+
+        // Managers' references
+        var end = Make("End", null, new Vector3(0, 0, 500));
+        Box(end, new Vector3(4, 4, 4), true);
+        var endWaypoint = Add<Waypoint>(end, ("_triggers", (LayerMask)LayerMask.GetMask("Player")));
+        Host.Set(game, "_activator", end.GetComponent<Activator>());
+        Host.Set(game, "_player", playerComponent);
+        Host.Set(game, "_cam", cameraController);
+        Host.Set(game, "_waypoints", new List<GameObject> { end });
+
+        // HUD
+        var hud = Make("HUD", null, Vector3.zero, "UI");
+        hud.AddComponent<Canvas>();
+        var h = hud.transform;
+        Host.Set(ui, "_gameOver", Screen("Game Over", h));
+        Host.Set(ui, "_respawn", Screen("Respawn", h));
+        Host.Set(ui, "_pauseMenu", Screen("Pause Menu", h));
+        Host.Set(ui, "_checkpointScreen", Screen("Checkpoint Screen", h));
+        Host.Set(ui, "_reticle", Screen("Reticle", h));
+        Host.Set(ui, "_objectiveTickets", Text("Objective Tickets", h, "Objective 1: Collect 3 train tickets (0/3)"));
+        Host.Set(ui, "_objectiveEnemies", Text("Objective Enemies", h, "Objective 2: Defeat 75 enemies (0/75)"));
+        Host.Set(ui, "_objectiveDroids", Text("Objective Droids", h, "Optional: Find 6 droids (0/6)"));
+        Host.Set(ui, "_heartsOverlay", Make("Hearts Overlay", h));
+        var heart = new GameObject("Heart", typeof(RectTransform));
+        heart.transform.SetParent(prefabs.transform, false);
+        heart.AddComponent<Image>();
+        Host.Set(ui, "_heart", heart);
+        Host.Set(ui, "_healthBar", Make("Health Bar", h));
+        var segment = new GameObject("Health Segment", typeof(RectTransform));
+        segment.transform.SetParent(prefabs.transform, false);
+        segment.AddComponent<Image>();
+        Host.Set(ui, "_heartBar", segment);
+        Host.Set(ui, "_coinCount", Text("Coin Count", h, "0").gameObject);
+        var ammo = Text("Ammo Count", h);
+        ammo.gameObject.AddComponent<Image>();
+        Host.Set(ui, "_ammoCount", ammo.gameObject);
+        var icon = Make("Selected Weapon Icon", h);
+        icon.AddComponent<Image>();
+        Host.Set(ui, "_selectedWeaponIcon", icon);
+        Host.Set(ui, "_loadout", Make("Loadout", h));
+        Host.Set(ui, "_weaponIcon", Make("Weapon Icon", h));
+        Add<FPSDisplay>(Make("FPS", h), ("fpsText", Text("FPS Text", h)));
+
+        // Ground
+        var ground = Make("Ground", null, new Vector3(0, -0.5f, 0));
+        Box(ground, new Vector3(200, 1, 200));
+
+        // The intro, as the scene's timeline runs it: its end (the scene's signal) lets the player
+        // move and fall.
+        var intro = ScriptableObject.CreateInstance<TimelineAsset>();
+        intro.name = "Intro";
+        intro.durationMode = TimelineAsset.DurationMode.FixedLength;
+        intro.fixedDuration = IntroLength;
+        playable.playableAsset = intro;
+        playable.playOnAwake = true;
+        var movement = player.GetComponent<PlayerController>();
+        playable.stopped += d => { if (d.playableAsset == intro) movement.Inititalize(); };
+    }
+}

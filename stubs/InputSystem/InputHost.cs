@@ -1,0 +1,40 @@
+// Stand-in for Unity's Input System package: the host holds and releases controls; each frame
+// the devices take that state and the enabled actions update.
+using System;
+using System.Collections.Generic;
+using UnityEngine.InputSystem;
+
+namespace UnityEngine
+{
+    public static partial class Host
+    {
+        static readonly Dictionary<string, Vector2> _held = new Dictionary<string, Vector2>(StringComparer.OrdinalIgnoreCase);
+
+        // A button reads 1 (the length of the value), a stick or delta reads Vector2.up.
+        public static void Hold(string controlPath) => Hold(controlPath, Vector2.up);
+
+        public static void Hold(string controlPath, Vector2 value)
+        {
+            InputDevice.Resolve(controlPath);
+            _held[controlPath] = value;
+        }
+
+        public static void Release(string controlPath) => _held.Remove(controlPath);
+
+        [System.Runtime.CompilerServices.ModuleInitializer]
+        internal static void RegisterInput() => Engine.InputUpdate += UpdateInput;
+
+        static void UpdateInput()
+        {
+            Keyboard.current._state.Clear();
+            Mouse.current._state.Clear();
+            Gamepad.current._state.Clear();
+            foreach (KeyValuePair<string, Vector2> held in _held)
+            {
+                (InputDevice device, string control) = InputDevice.Resolve(held.Key);
+                device._state[control] = held.Value;
+            }
+            InputAction.UpdateAll();
+        }
+    }
+}
