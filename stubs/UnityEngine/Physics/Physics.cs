@@ -44,6 +44,7 @@ namespace UnityEngine
         const float SleepSpeed = 0.1f;                  // Unity's sleep threshold 0.005 = v^2 / 2
         const float Friction = 0.6f;                    // Unity's default material
         const float MaxMove = 0.1f;                     // longest move between push-outs
+        const float Tolerance = 1e-5f;                  // overlaps shallower than this are rounding
 
         sealed class Contact
         {
@@ -69,7 +70,7 @@ namespace UnityEngine
         static List<Collider> Overlap(Shape shape, int layerMask, QueryTriggerInteraction query)
         {
             Bounds b = shape.Bounds;
-            return Candidates(layerMask, query).FindAll(c => c.bounds.Intersects(b) && Shape.Depth(c.Shape, shape, out _) > 0f);
+            return Candidates(layerMask, query).FindAll(c => c.bounds.Intersects(b) && Shape.Depth(c.Shape, shape, out _) > Tolerance);
         }
 
         static int Fill(List<Collider> found, Collider[] results)
@@ -128,7 +129,7 @@ namespace UnityEngine
             Collider colliderB, Vector3 positionB, Quaternion rotationB, out Vector3 direction, out float distance)
         {
             distance = Shape.Depth(colliderA.ShapeAt(positionA, rotationA), colliderB.ShapeAt(positionB, rotationB), out direction);
-            if (distance > 0f) return true;
+            if (distance > Tolerance) return true;
             direction = Vector3.zero;
             distance = 0f;
             return false;
@@ -182,7 +183,7 @@ namespace UnityEngine
                     Shape a = cols[i].Shape, b = cols[j].Shape;
                     if (!a.Bounds.Intersects(b.Bounds)) continue;
                     float depth = Shape.Depth(a, b, out Vector3 n);
-                    if (depth <= 0f) continue;
+                    if (depth <= Tolerance) continue;
                     body.transform.position += n * depth;
                     float vn = Vector3.Dot(body._velocity, n);
                     if (vn >= 0f) continue;
