@@ -161,6 +161,7 @@ public static class Level
         Host.Set(game, "_player", playerComponent);
         Host.Set(game, "_cam", cameraController);
         Host.Set(game, "_waypoints", new List<GameObject> { end });
+        end.SetActive(false); // the last waypoint shows once the objectives are met
 
         // HUD
         var hud = Make("HUD", null, Vector3.zero, "UI");

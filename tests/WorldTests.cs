@@ -1,0 +1,400 @@
+// The world's jobs through player input: interact, weapons, collectibles, checkpoints, pressure
+// plates, waypoints and the end, NPC chat and the shop; each test builds what it needs on the Level.
+using System;
+using System.Collections.Generic;
+using TMPro;
+using Unity.Cinemachine;
+using UnityEngine;
+using Xunit;
+
+public class WorldTests
+{
+    const string E = "<Keyboard>/e", Q = "<Keyboard>/q", X = "<Keyboard>/x", W = "<Keyboard>/w", S = "<Keyboard>/s";
+
+    static Player P => Game.Player;
+
+    // Holds a key until the condition is met (within 10 s); the player glides on after.
+    static void Walk(string key, Func<bool> until)
+    {
+        Host.Hold(key);
+        for (int i = 0; i < 600 && !until(); i++) Host.Step();
+        Host.Release(key);
+        Assert.True(until());
+    }
+
+    static float Z => P.transform.position.z;
+
+    // Builds an object as the scene holds it: every part in place before it wakes.
+    static GameObject Build(string name, Vector3 position, string layer, Action<GameObject> parts)
+    {
+        var go = Level.Make(name, null, position, layer);
+        go.SetActive(false);
+        parts(go);
+        go.SetActive(true);
+        return go;
+    }
+
+    static Weapon Gun(string name, Vector3 position, int ammo = 5) => Build(name, position, "Pickup", go =>
+    {
+        go.AddComponent<Rigidbody>();
+        Level.Box(go, new Vector3(0.3f, 0.3f, 0.6f));
+        Level.Add<Weapon>(go, ("_maxAmmo", ammo));
+    }).GetComponent<Weapon>();
+
+    static GameObject Pickup(string type, int amount, Vector3 position) => Build(type, position, "Collectible", go =>
+    {
+        Level.Box(go, Vector3.one, true);
+        var spin = Level.Make("Spin", go.transform).AddComponent<ParticleSystem>();
+        var burst = Level.Make("Burst", go.transform).AddComponent<ParticleSystem>();
+        Level.Add<Collectible>(go, ("_type", type), ("_amount", amount), ("_coin", spin), ("_collect", burst),
+            ("_collectSound", go.AddComponent<AudioSource>()));
+    });
+
+    static T Trigger<T>(string name, float z, params (string, object)[] fields) where T : Component =>
+        Build(name, new Vector3(0, 0, z), "Default", go =>
+        {
+            Level.Box(go, new Vector3(3, 0.2f, 3), true);
+            Level.Add<T>(go, fields);
+        }).GetComponent<T>();
+
+    // A plate under the player, its top, and a gate that rises 3 from A to B beside it.
+    static PressurePlate Plate(bool toggle, out Transform top, out Transform gate)
+    {
+        Transform t = null, g = gate = Level.Make("Gate").transform;
+        var a = Level.Make("A", null, new Vector3(5, 0, 0)).transform;
+        var b = Level.Make("B", null, new Vector3(5, 3, 0)).transform;
+        var plate = Build("Plate", Vector3.zero, "Default", go =>
+        {
+            Level.Box(go, new Vector3(3, 0.2f, 3), true);
+            t = Level.Make("Top", go.transform).transform;
+            Level.Add<PressurePlate>(go, ("_isToggle", toggle), ("_gate", g), ("_pressurePlate", t), ("_posA", a), ("_posB", b),
+                ("_triggers", (LayerMask)LayerMask.GetMask("Player")));
+        }).GetComponent<PressurePlate>();
+        top = t;
+        return plate;
+    }
+
+    // An NPC to interact with, and its chat bubble with a trigger around it.
+    static TextBubble Npc(Vector3 position, params string[] sentences)
+    {
+        TextBubble bubble = null;
+        Build("Robot", position, "Interact", go =>
+        {
+            Level.Box(go, Vector3.one);
+            Level.Add<Interactor>(go);
+            var b = Level.Make("Bubble", go.transform);
+            var area = b.AddComponent<SphereCollider>();
+            area.radius = 3;
+            area.isTrigger = true;
+            var speech = Level.Make("Speech", b.transform);
+            speech.SetActive(false);
+            bubble = Level.Add<TextBubble>(b, ("_activator", go.GetComponent<Activator>()), ("_sentences", sentences),
+                ("_text", Level.Make("Text", speech.transform).AddComponent<TextMeshProUGUI>()), ("_speechBubble", speech),
+                ("_pressE", Level.Make("Press E", b.transform)),
+                ("_camera", Level.Make("Chat Camera", b.transform, new Vector3(0, 0, -3)).AddComponent<CinemachineCamera>()));
+        });
+        return bubble;
+    }
+
+    static CinemachineVirtualCameraBase ActiveCamera => (CinemachineVirtualCameraBase)Camera.main.GetComponent<CinemachineBrain>().ActiveVirtualCamera;
+
+    static string Said(TextBubble bubble) => bubble.GetComponentInChildren<TextMeshProUGUI>(true).text;
+
+    #region Interact
+
+    [Fact]
+    public void InteractFacingALeverFiresItsActivatorThenRaisesItsCamera()
+    {
+        Game.Start();
+        var cam = Level.Make("Lever Camera").AddComponent<CinemachineCamera>();
+        var lever = Build("Lever", new Vector3(0, 1, 1.5f), "Interact", go =>
+        {
+            Level.Box(go, Vector3.one);
+            Level.Add<Interactor>(go);
+            Host.Set(go.GetComponent<Activator>(), "_camera", cam);
+        });
+        int priorityAtActivation = -1;
+        lever.GetComponent<Activator>().OnActivate += () => priorityAtActivation = cam.Priority;
+        Game.Press(E);
+        Assert.Equal(0, priorityAtActivation);
+        Assert.Equal(5, cam.Priority);
+        Assert.Same(cam, ActiveCamera);
+        Assert.False(P.Movement.CanMove);
+        Assert.Equal(0, P.Hands.ComboCounter);
+        Host.Step(60);
+        Assert.Equal(0, cam.Priority);
+        Assert.True(P.Movement.CanMove);
+    }
+
+    #endregion
+
+    #region Weapons
+
+    [Fact]
+    public void InteractPicksUpWeaponsSwitchCyclesThemCancelDropsTheHeldOne()
+    {
+        Game.Start();
+        var blaster = Gun("Blaster", new Vector3(-0.4f, 0.5f, 1.4f));
+        var zapper = Gun("Zapper", new Vector3(0.4f, 0.5f, 1.4f));
+        Game.Press(E);
+        Assert.Same(blaster, P.SelectedWeapon);
+        Assert.Equal(P.Loadout.HoldingPoint.position, blaster.transform.position);
+        Assert.True(blaster.GetComponent<Rigidbody>().isKinematic);
+        Assert.False(blaster.GetComponent<Collider>().enabled);
+        Game.Press(E);
+        Assert.Same(zapper, P.SelectedWeapon);
+        Assert.False(blaster.gameObject.activeSelf);
+        Game.Press(Q);
+        Assert.Same(blaster, P.SelectedWeapon);
+        Assert.True(blaster.gameObject.activeSelf);
+        Assert.False(zapper.gameObject.activeSelf);
+        Game.Press(X);
+        Assert.Same(zapper, P.SelectedWeapon);
+        Assert.False(blaster.GetComponent<Rigidbody>().isKinematic);
+        Assert.True(blaster.GetComponent<Collider>().enabled);
+        Host.Step(60);
+        Assert.True(blaster.transform.position.y < 0.3f);
+    }
+
+    [Fact]
+    public void LoadoutSwapsTheHeldWeaponWhenFullAndHoldsHandsInAnEmptySlot()
+    {
+        Game.Start();
+        Game.Press(Q);
+        Game.Press(X);
+        Assert.Same(P.Hands, P.SelectedWeapon);
+        var empty = Gun("Empty", new Vector3(0, 0.5f, 1.4f), 0);
+        Game.Press(E);
+        Assert.Same(P.Hands, P.SelectedWeapon);
+        empty.gameObject.SetActive(false);
+        var blaster = Gun("Blaster", new Vector3(-0.4f, 0.5f, 1.4f));
+        var zapper = Gun("Zapper", new Vector3(0.4f, 0.5f, 1.4f));
+        Game.Press(E);
+        Game.Press(E);
+        var duck = Gun("Rubber Duck", new Vector3(0, 0.5f, 1.4f));
+        Game.Press(E);
+        Assert.Same(duck, P.SelectedWeapon);
+        Assert.True(zapper.gameObject.activeSelf);
+        Assert.True(zapper.GetComponent<Collider>().enabled);
+        Game.Press(Q);
+        Assert.Same(blaster, P.SelectedWeapon);
+        Game.Press(Q);
+        Assert.Same(duck, P.SelectedWeapon);
+        Game.Press(X);
+        Assert.Same(blaster, P.SelectedWeapon);
+        Game.Press(Q);
+        Assert.Same(P.Hands, P.SelectedWeapon);
+    }
+
+    #endregion
+
+    #region Collectibles
+
+    [Fact]
+    public void WalkingIntoACoinAddsItToTheCountAndTheHud()
+    {
+        Game.Start();
+        var coin = Pickup("Coin", 5, new Vector3(0, 1, 3));
+        Walk(W, () => Z > 3);
+        Assert.Equal(5, P.Collector.CointCount);
+        Assert.Equal(1, GameManager.Singleton.CoinsCollected);
+        Assert.Equal("5", GameObject.Find("Coin Count").GetComponent<TextMeshProUGUI>().text);
+        Assert.True(coin.GetComponent<AudioSource>().isPlaying);
+        Assert.True(coin.transform.Find("Burst").GetComponent<ParticleSystem>().isPlaying);
+        Assert.False(coin.transform.Find("Spin").gameObject.activeSelf);
+        Host.Step(120);
+        Assert.False(coin.activeSelf);
+    }
+
+    [Fact]
+    public void CollectiblesCountOnceHeartsHealToMaxTicketsCountAndFarOnesHide()
+    {
+        Game.Start();
+        Host.Set(P.Health, "_currentHealth", 2);
+        Pickup("Heart", 10, Vector3.up);
+        Pickup("Ticket", 1, Vector3.up);
+        var coin = Pickup("Coin", 1, Vector3.up);
+        var far = Pickup("Coin", 1, new Vector3(0, 1, 50));
+        Host.Step(2);
+        coin.transform.position = new Vector3(0, 1, 20);
+        Host.Step(2);
+        coin.transform.position = Vector3.up;
+        Host.Step(2);
+        Assert.Equal(P.Health.MaxHealth, P.Health.CurrentHealth);
+        Assert.Equal(1, GameManager.Singleton.TicketsCollected);
+        Assert.Equal("Objective 1: Collect 3 train tickets (1/3)", UIManager.Singleton.ObjectiveTickets.text);
+        Assert.Equal(1, P.Collector.CointCount);
+        Assert.False(far.transform.GetChild(0).gameObject.activeSelf);
+        far.transform.position = new Vector3(0, 1, 30);
+        Host.Step();
+        Assert.True(far.transform.GetChild(0).gameObject.activeSelf);
+    }
+
+    #endregion
+
+    #region Checkpoints, plates and waypoints
+
+    [Fact]
+    public void WalkingIntoACheckpointShowsItsScreenSetsTheRespawnPointAndCountsItOnce()
+    {
+        Game.Start();
+        var droid = Trigger<Checkpoint>("Droid", 3);
+        Walk(W, () => Z > 5);
+        Assert.True(UIManager.Singleton.CheckPointScreen.activeSelf);
+        Assert.InRange(GameManager.Singleton.RespawnPoint.z, 1, 2);
+        Assert.Equal("Optional: Find 6 droids (1/6)", UIManager.Singleton.ObjectiveDroids.text);
+        droid.transform.position = new Vector3(0, 0, -20);
+        Host.Step();
+        droid.transform.position = P.transform.position;
+        Host.Step();
+        Assert.InRange(GameManager.Singleton.RespawnPoint.z, Z - 0.3f, Z);
+        Assert.Equal("Optional: Find 6 droids (1/6)", UIManager.Singleton.ObjectiveDroids.text);
+        var second = Trigger<Checkpoint>("Droid", Z);
+        Host.Step();
+        Assert.Equal("Optional: Find 6 droids (2/6)", UIManager.Singleton.ObjectiveDroids.text);
+        Assert.Equal(new List<GameObject> { droid.gameObject, second.gameObject }, GameManager.Singleton.Checkpoints);
+    }
+
+    [Fact]
+    public void StandingOnAPressurePlateSinksItMovesItsGateAndFiresItsActivator()
+    {
+        Game.Start();
+        var plate = Plate(false, out var top, out var gate);
+        int fired = 0;
+        plate.GetComponent<Activator>().OnActivate += () => fired++;
+        Host.Step(40);
+        Assert.True(plate.Pressed);
+        Assert.True(fired > 0);
+        Assert.Equal(-0.1f, top.position.y, 3);
+        Assert.Equal(3, gate.position.y, 3);
+        Walk(W, () => !plate.Pressed);
+        Host.Step(40);
+        Assert.False(plate.Pressed);
+        Assert.Equal(0, top.position.y, 3);
+        Assert.Equal(0, gate.position.y, 3);
+    }
+
+    [Fact]
+    public void ATogglePlateFlipsOnEachEntryOnly()
+    {
+        Game.Start();
+        var plate = Plate(true, out _, out _);
+        int fired = 0;
+        plate.GetComponent<Activator>().OnActivate += () => fired++;
+        Host.Step();
+        Assert.True(plate.Pressed);
+        plate.transform.position = new Vector3(0, 0, 10);
+        Host.Step();
+        Assert.True(plate.Pressed);
+        plate.transform.position = Vector3.zero;
+        Host.Step();
+        Assert.False(plate.Pressed);
+        plate.transform.position = new Vector3(0, 0, 10);
+        Host.Step();
+        plate.transform.position = Vector3.zero;
+        Host.Step();
+        Assert.True(plate.Pressed);
+        Assert.Equal(2, fired);
+    }
+
+    [Fact]
+    public void WaypointsFireOnEnterAndExitTheEndShowsOnceObjectivesAreMetAndStopsThePlayer()
+    {
+        Game.Start();
+        var waypoint = Trigger<Waypoint>("Waypoint", 3, ("_triggers", (LayerMask)LayerMask.GetMask("Player"))).GetComponent<Activator>();
+        var log = new List<string>();
+        waypoint.OnActivate += () => log.Add("enter");
+        waypoint.OnDeactivate += () => log.Add("exit");
+        Walk(W, () => Z > 6);
+        Assert.Equal(new[] { "enter", "exit" }, log);
+        Assert.Null(GameObject.Find("End"));
+        GameManager.Singleton.TicketsCollected = 3;
+        GameManager.Singleton.EnemiesKilled = 75;
+        Host.Step();
+        var ui = UIManager.Singleton;
+        Assert.Equal("Objective: Get to the train", ui.ObjectiveTickets.text);
+        Assert.False(ui.ObjectiveEnemies.gameObject.activeSelf);
+        Assert.False(ui.ObjectiveDroids.gameObject.activeSelf);
+        var end = GameObject.Find("End");
+        end.transform.position = P.transform.position + Vector3.forward * 4;
+        Walk(W, () => !P.Movement.CanMove);
+    }
+
+    #endregion
+
+    #region Chat and shop
+
+    [Fact]
+    public void InteractNearAnNpcOpensItsBubbleTypesEachSentenceThenCloses()
+    {
+        Game.Start();
+        var bubble = Npc(new Vector3(0, 1, 2), "Hello there.", "Bye.");
+        var speech = bubble.transform.Find("Speech").gameObject;
+        Host.Step();
+        Game.Press(E);
+        Host.Step(30);
+        Assert.True(speech.activeSelf);
+        Assert.False(bubble.transform.Find("Press E").gameObject.activeSelf);
+        Assert.Equal("Hello there.", Said(bubble));
+        Assert.Same(bubble.GetComponentInChildren<CinemachineCamera>(), ActiveCamera);
+        Assert.True(Vector3.Angle(bubble.transform.forward, bubble.transform.position - P.transform.position) < 1);
+        Game.Press(E);
+        Host.Step(30);
+        Assert.Equal("Bye.", Said(bubble));
+        Game.Press(E);
+        Assert.False(speech.activeSelf);
+        Assert.True(bubble.transform.Find("Press E").gameObject.activeSelf);
+        Assert.Equal(0, P.Hands.ComboCounter);
+    }
+
+    [Fact]
+    public void WalkingAwayEndsTheChatAndInteractFarAwayDoesNotChat()
+    {
+        Game.Start();
+        var bubble = Npc(new Vector3(0, 1, 2), "Hello there.");
+        var speech = bubble.transform.Find("Speech").gameObject;
+        Host.Step();
+        Game.Press(E);
+        Assert.True(speech.activeSelf);
+        Walk(S, () => Z < -3);
+        Assert.False(speech.activeSelf);
+        Assert.False(P.FrontChecker.IsInteracting);
+        Game.Press(E);
+        Assert.False(speech.activeSelf);
+    }
+
+    [Fact]
+    public void AShopDropsItsLootAndThanksOnlyWithEnoughCoins()
+    {
+        Game.Start(false);
+        var prefabs = Level.Make("Shop Prefabs");
+        prefabs.SetActive(false);
+        var gem = Level.Make("Gem", prefabs.transform);
+        gem.AddComponent<Rigidbody>();
+        gem.AddComponent<SphereCollider>().radius = 0.2f;
+        ObjectPooler.Singleton._pools.Add(new ObjectPooler.Pool { prefab = gem, size = 2 });
+        Host.Step(Mathf.CeilToInt(Level.IntroLength * 60) + 2);
+        var bubble = Npc(new Vector3(0, 1, 2), "Gems, 250 coins.");
+        var box = Build("Loot Box", new Vector3(3, 1, 2), "Default", go => Level.Add<LootBox>(go, ("_activators", new Activator[0]),
+            ("_canDropLoot", true), ("_loot", new List<GameObject> { gem }), ("_dropAmount", 1), ("_dropPower", 5f)));
+        Level.Add<Shop>(bubble.transform.parent.gameObject, ("_activator", bubble.GetComponentInParent<Activator>()),
+            ("_lootBox", box.GetComponent<LootBox>()), ("_txtBubble", bubble));
+        Host.Set(P.Collector, "_coinCount", 100);
+        Host.Step();
+        Game.Press(E);
+        Host.Step(60);
+        Assert.Equal("Gems, 250 coins.", Said(bubble));
+        Assert.Null(GameObject.Find("Gem"));
+        Game.Press(E);
+        Host.Set(P.Collector, "_coinCount", 300);
+        Host.Step();
+        Game.Press(E);
+        Host.Step(90);
+        Assert.Equal("A fine choice! Come back anytime.", Said(bubble));
+        var dropped = GameObject.Find("Gem");
+        Assert.NotNull(dropped);
+        Assert.True(Vector3.Distance(dropped.transform.position, box.transform.position) > 1);
+    }
+
+    #endregion
+}
