@@ -8,6 +8,7 @@ using Unity.Cinemachine;
 using UnityEngine;
 using UnityEngine.Animations.Rigging;
 using UnityEngine.Playables;
+using UnityEngine.Rendering.Universal;
 using UnityEngine.Timeline;
 using UnityEngine.UI;
 using UnityEngine.VFX;
@@ -198,6 +199,45 @@ public static class Level
         // Ground
         var ground = Make("Ground", null, new Vector3(0, -0.5f, 0));
         Box(ground, new Vector3(200, 1, 200));
+
+        // Cameras and cutscenes: a waypoint that plays a cutscene (-x), one that raises a shot camera
+        // (+x), a camera area with its clear shot (-z); a popup sign (+z), the player's blob shadow,
+        // the dropdown sample and the HUD's circle effect
+        var cutscene = ScriptableObject.CreateInstance<TimelineAsset>();
+        cutscene.name = "Cutscene";
+        cutscene.durationMode = TimelineAsset.DurationMode.FixedLength;
+        cutscene.fixedDuration = 3;
+        director.Cutscenes.Add(cutscene);
+        var shot = Make("Shot Camera", null, new Vector3(20, 6, -8)).AddComponent<CinemachineCamera>();
+        foreach (var (name, x) in new[] { ("Cutscene Waypoint", -20f), ("Shot Waypoint", 20f) })
+        {
+            var go = Make(name, null, new Vector3(x, 1, 0));
+            Box(go, new Vector3(2, 2, 40), true);
+            Add<Waypoint>(go, ("_triggers", (LayerMask)LayerMask.GetMask("Player")));
+            Host.Set(go.GetComponent<Activator>(), x < 0 ? "_cutscene" : "_camera", x < 0 ? cutscene : shot);
+            Host.Set(go.GetComponent<Activator>(), "_duration", 2f);
+        }
+        var clearShot = Make("Clear Shot", null, new Vector3(-10, 8, -25)).AddComponent<CinemachineClearShot>();
+        clearShot.transform.rotation = Quaternion.Euler(30, 90, 0);
+        var area = Make("Camera Area", null, new Vector3(0, 1, -20));
+        Box(area, new Vector3(8, 2, 4), true);
+        Add<CameraArea>(area, ("_camera", clearShot), ("_playerCam", cineCamera), ("_trackingTarget", p));
+        var popup = Make("Popup", Make("Sign", null, new Vector3(10, 0, 25)).transform);
+        popup.AddComponent<Canvas>();
+        Add<LookAt>(popup, ("_height", 2f));
+        var blob = Add<BlobShadow>(Make("Blob Shadow", p, new Vector3(0, 0.5f, 0)));
+        blob._shadow = Make("Shadow", blob.transform);
+        blob._shadow.AddComponent<DecalProjector>();
+        var dropdowns = Make("Dropdown Sample", null, Vector3.zero, "UI");
+        dropdowns.AddComponent<Canvas>();
+        var plain = Make("Dropdown", dropdowns.transform).AddComponent<TMP_Dropdown>();
+        var withPlaceholder = Make("Dropdown With Placeholder", dropdowns.transform).AddComponent<TMP_Dropdown>();
+        withPlaceholder.value = -1;
+        Add<DropdownSample>(dropdowns, ("text", Text("Selection", dropdowns.transform)),
+            ("dropdownWithoutPlaceholder", plain), ("dropdownWithPlaceholder", withPlaceholder));
+        var circle = new GameObject("Circle Effect", typeof(RectTransform));
+        circle.transform.SetParent(h, false);
+        circle.AddComponent<CircleEffectUI>();
 
         // The intro, as the scene's timeline runs it: its end (the scene's signal) lets the player
         // move and fall.

@@ -6,7 +6,9 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using TMPro;
+using Unity.Cinemachine;
 using UnityEngine;
+using UnityEngine.Playables;
 using UnityEngine.SceneManagement;
 
 public static class Program
@@ -46,8 +48,8 @@ public static class Program
         }
     }
 
-    // Time, player position, grounded, health, lives, weapon and ammo, coins, then the HUD's active
-    // texts and screens.
+    // Time, player position, grounded, health, lives, weapon and ammo, coins, the live camera and a
+    // playing cutscene, then the HUD's active texts and screens.
     public static string Status()
     {
         var game = GameManager.Singleton;
@@ -58,6 +60,8 @@ public static class Program
             Time.time, p.x, p.y, p.z, player.Movement.IsGrounded, player.Health.CurrentHealth, player.Health.MaxHealth,
             player.Health.LivesRemaining, player.SelectedWeapon ? player.SelectedWeapon.name : "-",
             player.SelectedWeapon ? player.SelectedWeapon.CurrentAmmo : 0, game.CoinsCollected);
+        s += " cam=" + ((Component)Camera.main.GetComponent<CinemachineBrain>().ActiveVirtualCamera).name;
+        if (Director.Singleton.Dir.state == PlayState.Playing) s += " [" + Director.Singleton.Dir.playableAsset.name + "]";
         foreach (var screen in new[] { ui.GameOver, ui.Respawn, ui.PauseMenu, ui.CheckPointScreen, ui.Reticle })
             if (screen.activeInHierarchy) s += " [" + screen.name + "]";
         foreach (var text in GameObject.Find("HUD").GetComponentsInChildren<TMP_Text>())

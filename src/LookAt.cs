@@ -24,7 +24,7 @@ public class LookAt : MonoBehaviour
                 targetPosition.y = 0f;
             }
 
-            Quaternion rotation = _invertDirection ? Quaternion.Euler(0, Quaternion.LookRotation(-targetPosition).y, Quaternion.LookRotation(-targetPosition).z) : Quaternion.Euler(0, Quaternion.LookRotation(targetPosition).y, Quaternion.LookRotation(targetPosition).z);
+            Quaternion rotation = _invertDirection ? Quaternion.Euler(0, Quaternion.LookRotation(-targetPosition).eulerAngles.y, Quaternion.LookRotation(-targetPosition).eulerAngles.z) : Quaternion.Euler(0, Quaternion.LookRotation(targetPosition).eulerAngles.y, Quaternion.LookRotation(targetPosition).eulerAngles.z);
 
             //Snap to straight rotation
             transform.rotation = rotation;
