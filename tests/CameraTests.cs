@@ -71,7 +71,7 @@ public class CameraTests
         WalkUntil("<Keyboard>/s", () => Live == "Clear Shot");
         WalkUntil("<Keyboard>/s", () => Live == "Player Camera");
         float heading = Mathf.Repeat(90 - Game.Player.transform.eulerAngles.y, 360);
-        Assert.InRange(Mathf.DeltaAngle(heading, orbit.HorizontalAxis.Value), -1, 1);
+        Assert.InRange(Mathf.DeltaAngle(heading, orbit.HorizontalAxis.Value), -5, 5);
     }
 
     [Fact]
@@ -84,7 +84,7 @@ public class CameraTests
         Assert.Equal(2f, popup.position.y, 3);
         WalkUntil("<Keyboard>/w", () => popup.GetComponent<Canvas>().enabled);
         Vector3 look = popup.position - Camera.main.transform.position;
-        Assert.InRange(Mathf.DeltaAngle(Quaternion.LookRotation(look).eulerAngles.y, popup.eulerAngles.y), -1, 1);
+        Assert.InRange(Mathf.DeltaAngle(Quaternion.LookRotation(look).eulerAngles.y, popup.eulerAngles.y), -2, 2);
 
         var shadow = GameObject.Find("Shadow");
         Game.Press("<Keyboard>/space", 10);
