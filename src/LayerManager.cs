@@ -38,7 +38,8 @@ public class LayerManager : MonoBehaviour
     public static void CreateLayerIfNotExists(string layerName)
     {
         // Check if the layer already exists
-        IsLayerExists(layerName);
+        if (!IsLayerExists(layerName))
+            Debug.LogWarning("Layer " + layerName + " does not exist.");
     }
 
     private static bool IsLayerExists(string layerName)
