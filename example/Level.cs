@@ -169,9 +169,10 @@ public static class Level
         hud.AddComponent<Canvas>();
         var h = hud.transform;
         Host.Set(ui, "_gameOver", Screen("Game Over", h));
-        Host.Set(ui, "_respawn", Screen("Respawn", h));
+        // The respawn and checkpoint screens are popups that hide themselves.
+        Host.Set(ui, "_respawn", Add<AutoDisabler>(Screen("Respawn", h), ("_delay", 2f)).gameObject);
         Host.Set(ui, "_pauseMenu", Screen("Pause Menu", h));
-        Host.Set(ui, "_checkpointScreen", Screen("Checkpoint Screen", h));
+        Host.Set(ui, "_checkpointScreen", Add<AutoDisabler>(Screen("Checkpoint Screen", h), ("_delay", 2f)).gameObject);
         Host.Set(ui, "_reticle", Screen("Reticle", h));
         Host.Set(ui, "_objectiveTickets", Text("Objective Tickets", h, "Objective 1: Collect 3 train tickets (0/3)"));
         Host.Set(ui, "_objectiveEnemies", Text("Objective Enemies", h, "Objective 2: Defeat 75 enemies (0/75)"));
