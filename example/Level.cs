@@ -47,10 +47,12 @@ public static class Level
         return box;
     }
 
-    static GameObject Screen(string name, Transform hud)
+    // A HUD screen, hidden at start; the passing ones hide themselves again after a while.
+    static GameObject Screen(string name, Transform hud, float hideAfter = 0)
     {
         var go = Make(name, hud);
         go.SetActive(false);
+        if (hideAfter > 0) Add<AutoDisabler>(go, ("_delay", hideAfter));
         return go;
     }
 
@@ -99,7 +101,9 @@ public static class Level
         // Player rig
         var player = Make("Player", null, Vector3.zero, "Player");
         var p = player.transform;
-        var hips = Make("Hips", p, new Vector3(0, 1, 0));
+        var hips = Make("Hips", p, new Vector3(0, 1, 0), "Player");
+        hips.AddComponent<SphereCollider>().radius = 0.3f;
+        hips.AddComponent<Rigidbody>();
         var hand = Make("Hand", p, new Vector3(0.4f, 1.2f, 0.3f));
         var holdingPoint = Make("Holding Point", hand.transform);
         var aimTarget = Make("Aim Target", p, new Vector3(0, 1.5f, 10));
@@ -133,8 +137,11 @@ public static class Level
         Host.Set(playerComponent, "_landingSound", landingSound);
         Host.Set(player.GetComponent<Health>(), "_maxHealth", 6);
         Host.Set(player.GetComponent<Health>(), "_maxLife", 3);
+        Host.Set(player.GetComponent<Health>(), "_isInvinsibleOnDamage", true);
+        Host.Set(player.GetComponent<Health>(), "_disappearOnDeath", false);
         Host.Set(player.GetComponent<Weapon>(), "_contactPoints", new List<Interactor> { fist });
         Host.Set(player.GetComponent<Weapon>(), "_canShoot", false);
+        Host.Set(player.GetComponent<Weapon>(), "_ignoreLayers", (LayerMask)LayerMask.GetMask("Player"));
         Host.Set(player.GetComponent<Loadout>(), "_hand", hand.transform);
         Host.Set(player.GetComponent<Loadout>(), "_holdingPoint", holdingPoint.transform);
         var aimer = player.GetComponent<Aimer>();
@@ -143,6 +150,7 @@ public static class Level
         Host.Set(aimer, "_defaultTarget", defaultTarget.transform);
         Host.Set(aimer, "_aimConstraint", aimConstraint);
         Host.Set(aimer, "_rHandConstraint", handConstraint);
+        Host.Set(aimer, "_ignoreLayers", (LayerMask)LayerMask.GetMask("Player"));
         var ragdoll = player.GetComponent<Ragdoll>();
         ragdoll._ragdoll = hips;
         ragdoll._hipBone = hips.transform;
@@ -151,7 +159,8 @@ public static class Level
         Host.Set(animatorController, "_hasBlasterAnimator", new AnimatorOverrideController());
 
         // Camera controller, on the player camera, following the player
-        var cameraController = Add<CameraController>(playerCamera, ("_pivot", pivot.transform), ("_target", p));
+        var cameraController = Add<CameraController>(playerCamera, ("_pivot", pivot.transform), ("_target", p),
+            ("_collisionMask", (LayerMask)LayerMask.GetMask("Player")));
 
         // Managers' references
         var end = Make("End", null, new Vector3(0, 0, 500));
@@ -167,9 +176,9 @@ public static class Level
         hud.AddComponent<Canvas>();
         var h = hud.transform;
         Host.Set(ui, "_gameOver", Screen("Game Over", h));
-        Host.Set(ui, "_respawn", Screen("Respawn", h));
+        Host.Set(ui, "_respawn", Screen("Respawn", h, 1));
         Host.Set(ui, "_pauseMenu", Screen("Pause Menu", h));
-        Host.Set(ui, "_checkpointScreen", Screen("Checkpoint Screen", h));
+        Host.Set(ui, "_checkpointScreen", Screen("Checkpoint Screen", h, 2));
         Host.Set(ui, "_reticle", Screen("Reticle", h));
         Host.Set(ui, "_objectiveTickets", Text("Objective Tickets", h, "Objective 1: Collect 3 train tickets (0/3)"));
         Host.Set(ui, "_objectiveEnemies", Text("Objective Enemies", h, "Objective 2: Defeat 75 enemies (0/75)"));
