@@ -16,8 +16,8 @@ public class StartTests
         Assert.True(GameManager.Singleton && InputManager.Singleton && UIManager.Singleton && Director.Singleton
             && ObjectPooler.Singleton && AIManager.Singleton);
         Host.Step(10);
-        Assert.Equal(6, Hearts);
-        Assert.Equal(6, GameObject.Find("Health Bar").transform.childCount);
+        Assert.Equal(Game.Player.Health.MaxHealth, Hearts);
+        Assert.Equal(Game.Player.Health.MaxHealth, GameObject.Find("Health Bar").transform.childCount);
         Host.Step(IntroFrames);
         Assert.True(Game.Player.Movement.IsGrounded);
         Game.Press("<Keyboard>/w", 30);
