@@ -17,7 +17,6 @@ public static class Program
     {
         Level.Register();
         SceneManager.LoadScene(Level.Name);
-        Console.WriteLine(Status());
         string line;
         while ((line = Console.ReadLine()) != null)
         {
