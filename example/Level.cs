@@ -199,6 +199,18 @@ public static class Level
         var ground = Make("Ground", null, new Vector3(0, -0.5f, 0));
         Box(ground, new Vector3(200, 1, 200));
 
+        // Movement pieces: to the left (-x) a "Bounce" pad and a steep slope; behind (-z) a cliff 20
+        // high and, before it, a lift (a MovingPlatform of "Platform" ground) up to its top and back.
+        Box(Make("Bounce Pad", null, new Vector3(-12, -0.4f, 0), "Bounce"), new Vector3(6, 1, 6));
+        var slope = Make("Slope", null, new Vector3(-24, 3, 0));
+        slope.transform.rotation = Quaternion.Euler(0, 0, -50);
+        Box(slope, new Vector3(12, 1, 6));
+        Box(Make("Cliff", null, new Vector3(0, 10, -17)), new Vector3(6, 20, 10));
+        var lift = Make("Lift", null, new Vector3(0, -0.4f, -9.5f), "Platform");
+        var stops = new[] { Make("Lift Bottom", null, lift.transform.position).transform, Make("Lift Top", null, new Vector3(0, 19.6f, -9.5f)).transform };
+        Add<MovingPlatform>(lift, ("_positions", stops), ("_speed", 4f), ("_waitTime", 5f),
+            ("_playerLayer", (LayerMask)LayerMask.GetMask("Player")), ("_boxCollider", Box(lift, new Vector3(4, 1, 4))));
+
         // The intro, as the scene's timeline runs it: its end (the scene's signal) lets the player
         // move and fall.
         var intro = ScriptableObject.CreateInstance<TimelineAsset>();
