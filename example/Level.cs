@@ -249,6 +249,19 @@ public static class Level
         circle.transform.SetParent(h, false);
         circle.AddComponent<CircleEffectUI>();
 
+        // Movement pieces, ahead (+z) past the others: to the left (-x) a "Bounce" pad and a steep
+        // slope; a cliff 20 high and, before it, a lift (a MovingPlatform of "Platform" ground) up to
+        // its top and back.
+        Box(Make("Bounce Pad", null, new Vector3(-12, -0.4f, 60), "Bounce"), new Vector3(6, 1, 6));
+        var slope = Make("Slope", null, new Vector3(-24, 3, 60));
+        slope.transform.rotation = Quaternion.Euler(0, 0, -50);
+        Box(slope, new Vector3(12, 1, 6));
+        Box(Make("Cliff", null, new Vector3(0, 10, 58)), new Vector3(6, 20, 10));
+        var lift = Make("Lift", null, new Vector3(0, -0.4f, 50.5f), "Platform");
+        var stops = new[] { Make("Lift Bottom", null, lift.transform.position).transform, Make("Lift Top", null, new Vector3(0, 19.6f, 50.5f)).transform };
+        Add<MovingPlatform>(lift, ("_positions", stops), ("_speed", 4f), ("_waitTime", 5f),
+            ("_playerLayer", (LayerMask)LayerMask.GetMask("Player")), ("_boxCollider", Box(lift, new Vector3(4, 1, 4))));
+
         // The intro, as the scene's timeline runs it: its end (the scene's signal) lets the player
         // move and fall.
         var intro = ScriptableObject.CreateInstance<TimelineAsset>();
