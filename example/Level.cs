@@ -19,6 +19,9 @@ public static class Level
     // The intro the scene's director plays on awake; its end gives the player control.
     public const float IntroLength = 1.5f;
 
+    // The inactive parent of the scene's prefabs.
+    public static GameObject Prefabs { get; private set; }
+
     public static void Register() => Host.AddScene(Name, Build);
 
     #region Building
@@ -65,7 +68,7 @@ public static class Level
 
     static void Build()
     {
-        var prefabs = Make("Prefabs");
+        var prefabs = Prefabs = Make("Prefabs");
         prefabs.SetActive(false);
 
         // Managers
@@ -133,8 +136,13 @@ public static class Level
         Host.Set(playerComponent, "_landingSound", landingSound);
         Host.Set(player.GetComponent<Health>(), "_maxHealth", 6);
         Host.Set(player.GetComponent<Health>(), "_maxLife", 3);
+        // The player ragdolls rather than disappears at death, is invincible for a while after a hit
+        // (its controls come back only then) and punches past its own body.
+        Host.Set(player.GetComponent<Health>(), "_disappearOnDeath", false);
+        Host.Set(player.GetComponent<Health>(), "_isInvinsibleOnDamage", true);
         Host.Set(player.GetComponent<Weapon>(), "_contactPoints", new List<Interactor> { fist });
         Host.Set(player.GetComponent<Weapon>(), "_canShoot", false);
+        Host.Set(player.GetComponent<Weapon>(), "_ignoreLayers", (LayerMask)LayerMask.GetMask("Player"));
         Host.Set(player.GetComponent<Loadout>(), "_hand", hand.transform);
         Host.Set(player.GetComponent<Loadout>(), "_holdingPoint", holdingPoint.transform);
         var aimer = player.GetComponent<Aimer>();

@@ -1,0 +1,476 @@
+// Combat on the Level: aim, shoot, projectiles, melee, damage and death, hazards, loot, breakables.
+using System.Collections.Generic;
+using System.Linq;
+using TMPro;
+using Unity.Cinemachine;
+using UnityEngine;
+using Xunit;
+
+public class CombatTests
+{
+    const string Aim = "<Mouse>/rightButton", Fire = "<Mouse>/leftButton", Interact = "<Keyboard>/e";
+
+    // Loads the level and lets build add what the test needs before the first frame, so that
+    // ObjectPooler.Start sees its pools; then plays the intro and the 1.3 s of invincibility after it.
+    static void Begin(System.Action build = null)
+    {
+        Game.Start(false);
+        build?.Invoke();
+        Host.Step(Mathf.CeilToInt(Level.IntroLength * 60) + 82);
+    }
+
+    static GameObject Pool(GameObject prefab, int size = 5)
+    {
+        ObjectPooler.Singleton._pools.Add(new ObjectPooler.Pool { prefab = prefab, size = size });
+        return prefab;
+    }
+
+    static List<GameObject> Spawned(string pool) => ObjectPooler.Singleton._poolDictionary[pool].Where(o => o.activeSelf).ToList();
+
+    // Built inactive, as a scene holds it, so that its components wake together on Show.
+    static GameObject Thing(string name, Vector3 at, string layer = "Default", float size = 1, bool trigger = false)
+    {
+        var go = Level.Make(name, null, at, layer);
+        go.SetActive(false);
+        Level.Box(go, Vector3.one * size, trigger);
+        return go;
+    }
+
+    static T Show<T>(T c) where T : Component
+    {
+        c.gameObject.SetActive(true);
+        return c;
+    }
+
+    static Health Dummy(Vector3 at, string layer = "Enemy", int health = 10) =>
+        Show(Level.Add<Health>(Thing("Dummy", at, layer), ("_maxHealth", health), ("_disappearOnDeath", false)));
+
+    static GameObject Bolt(string name = "Bolt", bool trigger = false)
+    {
+        var bolt = Level.Make(name, Level.Prefabs.transform, default, "Projectile");
+        var sphere = bolt.AddComponent<SphereCollider>();
+        sphere.radius = 0.2f;
+        sphere.isTrigger = trigger;
+        bolt.AddComponent<Rigidbody>();
+        Level.Add<Projectile>(bolt, ("_damage", 1), ("_despawnTime", 2f));
+        return Pool(bolt);
+    }
+
+    // A gun the player holds from the start (Loadout's default weapons), shooting Bolts at 20.
+    static Weapon Gun(int ammo, params (string, object)[] fields)
+    {
+        var gun = Thing("Blaster", new Vector3(3, 1, 0), "Pickup", 0.5f);
+        var muzzle = Level.Make("Muzzle", gun.transform, new Vector3(0, 0, 0.5f));
+        var weapon = Level.Add<Weapon>(gun, ("_maxAmmo", ammo), ("_shootingPoint", muzzle.transform), ("_selectedProjectile", Bolt()),
+            ("_ignoreLayers", (LayerMask)LayerMask.GetMask("Player")), ("_minPower", 20f), ("_despawnTime", 1f));
+        foreach (var (field, value) in fields) Host.Set(weapon, field, value);
+        Host.Set(Game.Player.Loadout, "_defaultWeapons", new[] { gun });
+        return Show(weapon);
+    }
+
+    static void Hold(string control, int frames)
+    {
+        Host.Hold(control);
+        Host.Step(frames);
+    }
+
+    static float Speed(GameObject o) => o.GetComponent<Rigidbody>().linearVelocity.magnitude;
+
+    #region J4 aim
+
+    [Fact]
+    public void HoldingAimShowsTheReticleZoomsInAndAimsAtWhatTheViewHits()
+    {
+        Begin(() => Level.Box(Level.Make("Wall", null, new Vector3(0, 0, 8.5f)), new Vector3(40, 40, 1)));
+        var aimer = Game.Player.Aimer;
+        var orbit = GameManager.Singleton.Cam.GetComponent<CinemachineOrbitalFollow>();
+        Hold(Aim, 30);
+        Assert.True(aimer.IsAiming);
+        Assert.True(UIManager.Singleton.Reticle.activeSelf);
+        Assert.Equal(1f, aimer.AimConstraint.weight);
+        Assert.Equal(8f, aimer.Target.position.z, 2);
+        Assert.InRange(orbit.Orbits.Center.Radius, 1.5f, 1.6f);
+        Assert.InRange(GameManager.Singleton.Cam.GetComponent<CinemachineCameraOffset>().Offset.x, 0.9f, 1f);
+        Host.Release(Aim);
+        Host.Step(30);
+        Assert.False(aimer.IsAiming);
+        Assert.False(UIManager.Singleton.Reticle.activeSelf);
+        Assert.InRange(orbit.Orbits.Center.Radius, 3.4f, 3.5f);
+    }
+
+    [Fact]
+    public void AimingReachesTenUnitsOverNothingStopsOnAHitAndToggles()
+    {
+        Begin();
+        var aimer = Game.Player.Aimer;
+        Hold(Aim, 5);
+        Assert.InRange(Vector3.Distance(aimer.Target.position, Camera.main.transform.position), 10f, 10.6f);
+        Game.Player.Health.TakeDamage(1, Vector3.zero, Vector3.zero, 0, 1);
+        Host.Step(5);
+        Assert.False(aimer.IsAiming);
+        Assert.False(UIManager.Singleton.Reticle.activeSelf);
+        Host.Release(Aim);
+        Host.Step(60);
+        InputManager.Singleton.Toggle();
+        Host.Step(30);
+        Assert.True(aimer.IsAiming);
+        InputManager.Singleton.Toggle();
+        Host.Step();
+        Assert.False(aimer.IsAiming);
+    }
+
+    #endregion
+
+    #region J5 shoot, J6 projectiles
+
+    [Fact]
+    public void FireShootsOnceAnEmptyWeaponIsDroppedAndDespawns()
+    {
+        Weapon gun = null;
+        Begin(() => gun = Gun(2));
+        Game.Press(Fire, 10);
+        var bolt = Assert.Single(Spawned("Bolt"));
+        Assert.InRange(Speed(bolt), 19.5f, 20.5f);
+        Assert.Equal(1, gun.CurrentAmmo);
+        Assert.Equal("1", UIManager.Singleton.AmmoCount.GetComponent<TextMeshProUGUI>().text);
+        Game.Press(Fire, 10);
+        Assert.Equal(0, gun.CurrentAmmo);
+        Assert.Null(Game.Player.Loadout.SelectedPickup);
+        Assert.Same(Game.Player.Hands, Game.Player.SelectedWeapon);
+        Assert.True(gun.GetComponent<Collider>().enabled);
+        Host.Step(60);
+        Assert.False(gun.gameObject.activeSelf);
+    }
+
+    [Fact]
+    public void AutomaticWeaponsFireAtTheirRateAndChargedOnesLaunchOnReleaseWithTheChargedPower()
+    {
+        Weapon gun = null;
+        Begin(() => gun = Gun(10, ("_isAutomatic", true), ("_rateOfFire", 0.25f)));
+        Hold(Fire, 50);
+        Assert.Equal(6, gun.CurrentAmmo);
+        Host.Release(Fire);
+        Host.Step(30);
+        Assert.Equal(6, gun.CurrentAmmo);
+
+        Begin(() => gun = Gun(3, ("_canChargeShot", true), ("_minPower", 5f), ("_maxPower", 8f), ("_chargeSpeed", 30f)));
+        Hold(Fire, 40);
+        Assert.True(gun.IsChargingShot);
+        Assert.Equal(8f, gun.CurrentPower);
+        Assert.Empty(Spawned("Bolt"));
+        Host.Release(Fire);
+        Host.Step();
+        Assert.InRange(Speed(Assert.Single(Spawned("Bolt"))), 7.9f, 8.3f);
+        Assert.Equal(2, gun.CurrentAmmo);
+        Assert.Equal(5f, gun.CurrentPower);
+    }
+
+    [Fact]
+    public void AProjectileDamagesWhatItHitsWithKnockBackAndStops()
+    {
+        Health target = null;
+        Begin(() => { Gun(3); target = Dummy(new Vector3(0.4f, 1.2f, 6)); });
+        Vector3 knockBack = default;
+        target.OnDamageTaken += (damage, direction, power, recover) => knockBack = direction;
+        Game.Press(Fire);
+        Host.Step(20);
+        Assert.Equal(9, target.CurrentHealth);
+        Assert.Equal(2f, knockBack.y);
+        Assert.True(knockBack.z > 0.9f);
+        Assert.Empty(Spawned("Bolt"));
+    }
+
+    [Fact]
+    public void AProjectileSparesIgnoredLayersHitsAsATriggerAndDespawnsAfterItsTime()
+    {
+        Health ghost = null, target = null;
+        Begin(() => { Bolt(); Bolt("Spark", true); ghost = Dummy(new Vector3(3, 1, 3), "Player"); target = Dummy(new Vector3(-3, 1, 3)); });
+        var bolt = ObjectPooler.Singleton.SpawnFromPool("Bolt", new Vector3(3, 2, 3));
+        bolt.GetComponent<Projectile>().IgnoreLayers = LayerMask.GetMask("Player");
+        ObjectPooler.Singleton.SpawnFromPool("Spark", new Vector3(-3, 2, 3));
+        Host.Step(60);
+        Assert.Equal(10, ghost.CurrentHealth);
+        Assert.True(bolt.activeSelf);
+        Assert.Equal(9, target.CurrentHealth);
+        Assert.Empty(Spawned("Spark"));
+        Host.Step(65);
+        Assert.False(bolt.activeSelf);
+    }
+
+    #endregion
+
+    #region J7 melee
+
+    [Fact]
+    public void InteractWithNothingAroundPunchesEachHealthOnceASwing()
+    {
+        Health target = null;
+        Begin(() =>
+        {
+            target = Dummy(new Vector3(0, 1, 1.5f));
+            var fist = Level.Add<Interactor>(Level.Make("Other Fist", Game.Player.transform, new Vector3(0, 1.2f, 0.7f), "Player"));
+            Game.Player.Hands.ContactPoints.Add(fist);
+        });
+        Game.Press(Interact);
+        Assert.Equal(1, Game.Player.Hands.ComboCounter);
+        Host.Step(30);
+        Assert.Equal(8, target.CurrentHealth);
+        Assert.Equal(6, Game.Player.Health.CurrentHealth);
+        var impact = Assert.Single(Spawned("Impact"));
+        Assert.Equal(1f, impact.transform.position.z);
+    }
+
+    [Fact]
+    public void SwingsComboOneTwoThreeAndBackWithinTheirWindowAndTwoAirSwingsSlowTheFall()
+    {
+        Begin();
+        var hands = Game.Player.Hands;
+        var swings = new List<int>();
+        hands.OnMelee += swings.Add;
+        for (int i = 0; i < 4; i++)
+        {
+            Game.Press(Interact);
+            Host.Step(10);
+        }
+        Host.Step(60);
+        Assert.Equal(new[] { 1, 2, 3, 1 }, swings);
+        Assert.Equal(0, hands.ComboCounter);
+        Game.Press(Interact);
+        Host.Step(20);
+        Game.Press(Interact);
+        Host.Step(60);
+        Game.Press(Interact);
+        Assert.Equal(new[] { 1, 2, 3, 1, 1, 2, 1 }, swings);
+
+        var movement = Game.Player.Movement;
+        Game.Player.transform.position = Vector3.up * 100;
+        Host.Step(10);
+        Game.Press(Interact);
+        Assert.Equal(0.35f, movement.GravityMultiplier);
+        Host.Step(35);
+        Assert.Equal(1f, movement.GravityMultiplier);
+        Game.Press(Interact);
+        Assert.Equal(0.35f, movement.GravityMultiplier);
+        Host.Step(35);
+        Game.Press(Interact);
+        Assert.Equal(1f, movement.GravityMultiplier);
+        Assert.False(movement.IsGrounded);
+    }
+
+    #endregion
+
+    #region J11 damage and death, J13 hazards
+
+    static void Kill() => Game.Player.Health.TakeDamage(6, Vector3.zero, Vector3.back, 5, 1);
+
+    [Fact]
+    public void DeathRagdollsShowsGameOverThenRespawnsAtTheCheckpoint()
+    {
+        Begin();
+        var player = Game.Player;
+        GameManager.Singleton.AddCheckpoint(Level.Make("Checkpoint"));
+        GameManager.Singleton.RespawnPoint = new Vector3(5, 0, 5);
+        Kill();
+        Host.Step();
+        Assert.True(player.Health.IsDead);
+        Assert.True(player.Ragdoll.Enabled);
+        Assert.Equal("Hips", GameManager.Singleton.Cam.Target.name);
+        Host.Step(125);
+        Assert.False(UIManager.Singleton.GameOver.activeSelf);
+        Host.Step(10);
+        Assert.True(UIManager.Singleton.GameOver.activeSelf);
+        Host.Step(170);
+        Assert.True(player.gameObject.activeSelf);
+        Assert.False(player.Health.IsDead);
+        Assert.Equal(6, player.Health.CurrentHealth);
+        Assert.Equal(2, player.Health.LivesRemaining);
+        Assert.True(Vector3.Distance(new Vector3(5, 0, 5), player.transform.position) < 0.01f);
+        Assert.False(player.Ragdoll.Enabled);
+        Assert.Same(player.transform, GameManager.Singleton.Cam.Target);
+        Assert.True(UIManager.Singleton.Respawn.activeSelf);
+        Assert.False(UIManager.Singleton.GameOver.activeSelf);
+    }
+
+    [Fact]
+    public void ThePlayerIsInvincibleAfterTheIntroAndRestartsWithoutCheckpointsOrLives()
+    {
+        Game.Start();
+        var health = Game.Player.Health;
+        health.TakeDamage(1, Vector3.zero, Vector3.zero, 0, 1);
+        Assert.Equal(6, health.CurrentHealth);
+        Host.Step(80);
+        health.TakeDamage(1, Vector3.zero, Vector3.zero, 0, 1);
+        Assert.Equal(5, health.CurrentHealth);
+
+        // A hit leaves the player invincible while stunned (0.5 s at power 0) and 1 s more.
+        var game = GameManager.Singleton;
+        Host.Step(60);
+        Kill();
+        Assert.False(health.IsDead);
+        Host.Step(40);
+        Kill();
+        Host.Step(290);
+        Assert.Same(game, GameManager.Singleton);
+        Host.Step(20);
+        Assert.NotSame(game, GameManager.Singleton);
+
+        Begin();
+        game = GameManager.Singleton;
+        game.AddCheckpoint(Level.Make("Checkpoint"));
+        Host.Set(Game.Player.Health, "_livesRemaining", 1);
+        Kill();
+        Host.Step(310);
+        Assert.NotSame(game, GameManager.Singleton);
+    }
+
+    [Fact]
+    public void AHazardHurtsWithKnockBackOrKillsAtOnce()
+    {
+        Begin(() => Show(Level.Add<Damager>(Thing("Spikes", new Vector3(0, 0.5f, 2), "Damage", 1, true), ("_damage", 1))));
+        var player = Game.Player;
+        Hold("<Keyboard>/w", 30);
+        Host.Release("<Keyboard>/w");
+        Host.Step(10);
+        Assert.Equal(5, player.Health.CurrentHealth);
+        Assert.True(player.transform.position.y > 1);
+        Assert.True(player.transform.position.z < 1);
+
+        Begin(() => Show(Level.Add<Damager>(Thing("Lava", new Vector3(0, 0.5f, 2), "Damage", 1, true), ("_instaKill", true))));
+        Hold("<Keyboard>/w", 30);
+        Assert.True(Game.Player.Health.IsDead);
+        Assert.Equal(2, Game.Player.Health.LivesRemaining);
+    }
+
+    #endregion
+
+    #region J22 loot, J23 breakables
+
+    static GameObject Coin() => Pool(Level.Make("Coin", Level.Prefabs.transform, default, "Collectible"), 12);
+
+    static LootBox Chest(Vector3 at, params (string, object)[] fields)
+    {
+        var chest = Thing("Chest", at, "Interact");
+        var activator = Level.Add<Interactor>(chest).GetComponent<Activator>();
+        var box = Level.Add<LootBox>(chest, ("_activators", new[] { activator }), ("_canDropLoot", true), ("_dropAmount", 3), ("_dropPower", 4f));
+        foreach (var (field, value) in fields) Host.Set(box, field, value);
+        return Show(box);
+    }
+
+    [Fact]
+    public void InteractingWithALootBoxDropsItsItemsOneByOneOnce()
+    {
+        Begin(() =>
+        {
+            var coin = Coin();
+            coin.AddComponent<SphereCollider>().radius = 0.2f;
+            coin.AddComponent<Rigidbody>();
+            Chest(new Vector3(0, 0.5f, 1.5f), ("_loot", new List<GameObject> { coin, coin, coin }));
+        });
+        Game.Press(Interact);
+        Assert.Single(Spawned("Coin"));
+        Host.Step(20);
+        Assert.Equal(2, Spawned("Coin").Count);
+        Host.Step(20);
+        Assert.Equal(3, Spawned("Coin").Count);
+        Assert.All(Spawned("Coin"), c => Assert.True(c.transform.position.z > 1.5f));
+        Assert.Equal(0, Game.Player.Hands.ComboCounter);
+        Host.Step(20);
+        Game.Press(Interact);
+        Host.Step(40);
+        Assert.Equal(3, Spawned("Coin").Count);
+    }
+
+    [Fact]
+    public void EndlessLootKeepsDroppingAndHealthDropsLootByItsRules()
+    {
+        LootBox endless = null;
+        var boxes = new List<LootBox>();
+        var dummies = new List<Health>();
+        Begin(() =>
+        {
+            var coin = Coin();
+            var loot = new List<GameObject> { coin, coin, coin };
+            endless = Chest(new Vector3(0, 0.5f, 1.5f), ("_loot", loot.Take(1).ToList()), ("_infiniteLoot", true), ("_dropAmount", 1));
+            foreach (var rule in new[] { "_dropsLoot", "_dropsLootOnDeath", "_randomize" })
+            {
+                var box = Chest(new Vector3(dummies.Count * 3 + 3, 0.5f, 5), ("_loot", loot), ("_dropAmount", 1));
+                var health = Level.Add<Health>(box.gameObject, ("_maxHealth", 3), ("_dropsLoot", true), ("_lootBox", box), ("_disappearOnDeath", false));
+                if (rule != "_dropsLoot") Host.Set(health, rule, true);
+                boxes.Add(box);
+                dummies.Add(health);
+            }
+        });
+        for (int i = 0; i < 3; i++)
+        {
+            Game.Press(Interact);
+            Host.Step(30);
+        }
+        Assert.Equal(3, Spawned("Coin").Count(c => c.transform.position.x < 1));
+        for (int hit = 0; hit < 3; hit++)
+        {
+            foreach (var health in dummies) health.TakeDamage(1, Vector3.zero, Vector3.zero, 0, 1);
+            Host.Step(30);
+        }
+        // Every hit drops; only the death drops; health 3 drops from 1 (Random.Range(1, 2)) down.
+        Assert.Equal(new[] { 3, 1, 2 }, boxes.Select(b => Spawned("Coin").Count(c => c.transform.position == b.transform.position)));
+    }
+
+    static Shatterer Crate(Vector3 at, bool explosive)
+    {
+        var pieces = Level.Make("Broken Crate", Level.Prefabs.transform);
+        for (int i = 0; i < 3; i++)
+        {
+            var piece = Level.Make("Piece", pieces.transform, new Vector3(i * 0.3f - 0.3f, 0, 0), "Debris");
+            Level.Box(piece, Vector3.one * 0.3f);
+            piece.AddComponent<Rigidbody>().isKinematic = true;
+            piece.AddComponent<MeshRenderer>();
+        }
+        var crate = Thing("Crate", at);
+        crate.AddComponent<MeshRenderer>();
+        Level.Add<Health>(crate, ("_maxHealth", 1), ("_disappearOnDeath", false));
+        return Show(Level.Add<Shatterer>(crate, ("_brokenPrefab", pieces), ("_explosiveForce", 20f), ("_isExplosive", explosive),
+            ("_explosionPoint", Level.Make("Hit", crate.transform).transform), ("_altExplosionPoint", crate.transform)));
+    }
+
+    [Fact]
+    public void ABreakableSwapsInPiecesThatFlyApartSinkAndGoWithIt()
+    {
+        Shatterer crate = null;
+        Begin(() => crate = Crate(new Vector3(-3, 0.5f, 3), false));
+        crate.GetComponent<Health>().TakeDamage(1, new Vector3(-3, 0.5f, 3.5f), Vector3.back, 10, 1);
+        Host.Step();
+        Assert.False(crate.GetComponent<Renderer>().enabled);
+        Assert.False(crate.GetComponent<Collider>().enabled);
+        var pieces = GameObject.Find("Broken Crate(Clone)").GetComponentsInChildren<Rigidbody>().Select(r => r.transform).ToArray();
+        Assert.All(pieces, p => Assert.True(p.GetComponent<Rigidbody>().linearVelocity.z < -1));
+        Host.Step(300);
+        Assert.InRange(pieces[0].position.y, 0.1f, 0.2f);
+        Host.Step(300);
+        Assert.True(pieces[0].position.y < 0);
+        Host.Step(60);
+        Assert.True(crate == null);
+        Assert.All(pieces, p => Assert.True(p == null));
+    }
+
+    [Fact]
+    public void AnExplosiveBreakableSpawnsAnExplosionThatHurtsHealthAround()
+    {
+        Shatterer crate = null;
+        Health near = null, far = null;
+        Begin(() =>
+        {
+            Pool(Level.Make("Explosion", Level.Prefabs.transform));
+            crate = Crate(new Vector3(-3, 0.5f, 3), true);
+            near = Dummy(new Vector3(-5, 0.5f, 3));
+            far = Dummy(new Vector3(-8, 0.5f, 3));
+        });
+        crate.GetComponent<Health>().TakeDamage(1, new Vector3(-3, 0.5f, 3.5f), Vector3.back, 10, 1);
+        var explosion = Assert.Single(Spawned("Explosion"));
+        Assert.Equal(new Vector3(-3, 0.5f, 3), explosion.transform.position);
+        Assert.Equal(8, near.CurrentHealth);
+        Assert.Equal(10, far.CurrentHealth);
+        Assert.Equal(6, Game.Player.Health.CurrentHealth);
+    }
+
+    #endregion
+}
