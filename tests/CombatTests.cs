@@ -326,16 +326,16 @@ public class CombatTests
     [Fact]
     public void AHazardHurtsWithKnockBackOrKillsAtOnce()
     {
-        Begin(() => Show(Level.Add<Damager>(Thing("Spikes", new Vector3(0, 0.5f, 2), "Damage", 1, true), ("_damage", 1))));
+        Begin(() => Show(Level.Add<Damager>(Thing("Spikes", new Vector3(0, 0.5f, 1.5f), "Damage", 1, true), ("_damage", 1))));
         var player = Game.Player;
         Hold("<Keyboard>/w", 30);
         Host.Release("<Keyboard>/w");
         Host.Step(10);
         Assert.Equal(5, player.Health.CurrentHealth);
         Assert.True(player.transform.position.y > 1);
-        Assert.True(player.transform.position.z < 1);
+        Assert.True(player.transform.position.z < 0);
 
-        Begin(() => Show(Level.Add<Damager>(Thing("Lava", new Vector3(0, 0.5f, 2), "Damage", 1, true), ("_instaKill", true))));
+        Begin(() => Show(Level.Add<Damager>(Thing("Lava", new Vector3(0, 0.5f, 1.5f), "Damage", 1, true), ("_instaKill", true))));
         Hold("<Keyboard>/w", 30);
         Assert.True(Game.Player.Health.IsDead);
         Assert.Equal(2, Game.Player.Health.LivesRemaining);
