@@ -383,14 +383,13 @@ public class CombatTests
     [Fact]
     public void EndlessLootKeepsDroppingAndHealthDropsLootByItsRules()
     {
-        LootBox endless = null;
         var boxes = new List<LootBox>();
         var dummies = new List<Health>();
         Begin(() =>
         {
             var coin = Coin();
             var loot = new List<GameObject> { coin, coin, coin };
-            endless = Chest(new Vector3(0, 0.5f, 1.5f), ("_loot", loot.Take(1).ToList()), ("_infiniteLoot", true), ("_dropAmount", 1));
+            Chest(new Vector3(0, 0.5f, 1.5f), ("_loot", loot.Take(1).ToList()), ("_infiniteLoot", true), ("_dropAmount", 1));
             foreach (var rule in new[] { "_dropsLoot", "_dropsLootOnDeath", "_randomize" })
             {
                 var box = Chest(new Vector3(dummies.Count * 3 + 3, 0.5f, 5), ("_loot", loot), ("_dropAmount", 1));
