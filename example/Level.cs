@@ -21,6 +21,9 @@ public static class Level
 
     public static void Register() => Host.AddScene(Name, Build);
 
+    // The inactive parent of the prefabs: they get no messages until instantiated.
+    public static GameObject Prefabs { get; private set; }
+
     #region Building
 
     public static GameObject Make(string name, Transform parent = null, Vector3 position = default, string layer = "Default")
@@ -63,9 +66,43 @@ public static class Level
 
     #endregion
 
+    // An enemy as the scenes hold it, a prefab under "Prefabs" on layer Enemy: its eyes for AIRecon
+    // (targets on layer Player), aim targets, a Weapon with a fist contact point and a muzzle that
+    // shoots the given pooled projectile, or melee without one.
+    public static GameObject Enemy(string name = "Enemy", GameObject projectile = null)
+    {
+        var enemy = Make(name, Prefabs.transform, Vector3.zero, "Enemy");
+        var e = enemy.transform;
+        var eyes = Make("Eyes", e, new Vector3(0, 1.5f, 0.3f));
+        var fist = Add<Interactor>(Make("Fist", e, new Vector3(0, 1, 0.8f), "Enemy"));
+        var component = enemy.AddComponent<Enemy>();
+        enemy.GetComponent<Rigidbody>().isKinematic = true;
+        enemy.AddComponent<CapsuleCollider>().center = new Vector3(0, 1, 0);
+        Host.Set(component, "_animator", enemy.GetComponent<Animator>());
+        Host.Set(component, "_aiNav", enemy.GetComponent<AINavigation>());
+        Host.Set(component, "_aiRecon", enemy.GetComponent<AIRecon>());
+        Host.Set(component, "_health", enemy.GetComponent<Health>());
+        Host.Set(enemy.GetComponent<AINavigation>(), "_walkPointRange", 10f);
+        Host.Set(enemy.GetComponent<AIRecon>(), "_reconOrigin", eyes.transform);
+        Host.Set(enemy.GetComponent<AIRecon>(), "_targetLayer", (LayerMask)LayerMask.GetMask("Player"));
+        Host.Set(enemy.GetComponent<Aimer>(), "_target", Make("Aim Target", e, new Vector3(0, 1, 10)).transform);
+        Host.Set(enemy.GetComponent<Aimer>(), "_defaultTarget", Make("Default Target", e, new Vector3(0, 1, 10)).transform);
+        Host.Set(enemy.GetComponent<Health>(), "_maxHealth", 3);
+        Host.Set(enemy.GetComponent<Health>(), "_maxLife", 1);
+        var weapon = enemy.GetComponent<Weapon>();
+        Host.Set(weapon, "_canShoot", projectile != null);
+        Host.Set(weapon, "_selectedProjectile", projectile);
+        Host.Set(weapon, "_maxAmmo", 20);
+        Host.Set(weapon, "_contactPoints", new List<Interactor> { fist });
+        Host.Set(weapon, "_ignoreLayers", (LayerMask)LayerMask.GetMask("Enemy"));
+        Host.Set(weapon, "_force", 3f);
+        Host.Set(weapon, "_shootingPoint", Make("Muzzle", e, new Vector3(0, 1, 0.8f)).transform);
+        return enemy;
+    }
+
     static void Build()
     {
-        var prefabs = Make("Prefabs");
+        var prefabs = Prefabs = Make("Prefabs");
         prefabs.SetActive(false);
 
         // Managers
@@ -198,6 +235,20 @@ public static class Level
         // Ground
         var ground = Make("Ground", null, new Vector3(0, -0.5f, 0));
         Box(ground, new Vector3(200, 1, 200));
+
+        // Enemies, out of the AI's 35-unit reach from the start: a guard that keeps its place, and a
+        // Spawner of the "Enemy" pool; the "Enemy Bolt" pool for shooting enemies
+        var guard = Enemy("Guard");
+        Host.Set(guard.GetComponent<AINavigation>(), "_canPatrol", false);
+        Host.Set(guard.GetComponent<AINavigation>(), "_canChase", false);
+        Object.Instantiate(guard, new Vector3(0, 0, 50), Quaternion.identity).name = "Guard";
+        pooler._pools.Add(new ObjectPooler.Pool { prefab = Enemy(), size = 4 });
+        var bolt = Make("Enemy Bolt", prefabs.transform, Vector3.zero, "Projectile");
+        bolt.AddComponent<Rigidbody>();
+        bolt.AddComponent<SphereCollider>().radius = 0.2f;
+        Add<Projectile>(bolt, ("_force", 3f), ("_despawnTime", 3f));
+        pooler._pools.Add(new ObjectPooler.Pool { prefab = bolt, size = 10 });
+        Add<Spawner>(Make("Spawner", null, new Vector3(10, 0, 60)), ("_initialCount", 2));
 
         // The intro, as the scene's timeline runs it: its end (the scene's signal) lets the player
         // move and fall.

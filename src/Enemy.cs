@@ -316,6 +316,7 @@ public class Enemy : MonoBehaviour
             else
             {
                 weapon.Melee();
+                weapon.Damage();
                 _animator.SetTrigger("Attack");
             }
         }
