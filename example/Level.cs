@@ -236,12 +236,14 @@ public static class Level
         var ground = Make("Ground", null, new Vector3(0, -0.5f, 0));
         Box(ground, new Vector3(200, 1, 200));
 
-        // Enemies, out of the AI's 35-unit reach from the start: a guard that keeps its place, and a
+        // Enemies, out of the AI's 35-unit reach from the start: a guard (-x) facing the start that
+        // keeps its place until it sees the player, a sentry (+z) facing away that never moves, a
         // Spawner of the "Enemy" pool; the "Enemy Bolt" pool for shooting enemies
         var guard = Enemy("Guard");
         Host.Set(guard.GetComponent<AINavigation>(), "_canPatrol", false);
+        Object.Instantiate(guard, new Vector3(-50, 0, 0), Quaternion.Euler(0, 90, 0)).name = "Guard";
         Host.Set(guard.GetComponent<AINavigation>(), "_canChase", false);
-        Object.Instantiate(guard, new Vector3(0, 0, 50), Quaternion.identity).name = "Guard";
+        Object.Instantiate(guard, new Vector3(0, 0, 50), Quaternion.identity).name = "Sentry";
         pooler._pools.Add(new ObjectPooler.Pool { prefab = Enemy(), size = 4 });
         var bolt = Make("Enemy Bolt", prefabs.transform, Vector3.zero, "Projectile");
         bolt.AddComponent<Rigidbody>();

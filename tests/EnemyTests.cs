@@ -80,10 +80,12 @@ public class EnemyTests
     }
 
     [Fact]
-    public void JumpingOntoAnEnemySquishesItAndBouncesThePlayerUp()
+    public void LandingOnAnEnemySquishesItAndBouncesThePlayerUpWhenFast()
     {
         Game.Start();
-        var enemy = Place(Prefab(false), 0, 6, false);
+        var prefab = Prefab(false);
+        var enemy = Place(prefab, 0, 6, false);
+        var other = Place(prefab, 10, 0, false);
         Host.Hold("<Keyboard>/w");
         Until(() => P.z >= 3);
         Game.Press("<Keyboard>/space", 8);
@@ -92,10 +94,15 @@ public class EnemyTests
         Assert.True(Until(() => enemy.IsSquished, 60));
         Assert.True(enemy.Health.IsStunned);
         Assert.Equal(3, enemy.Health.CurrentHealth);
-        Assert.True(Game.Player.Movement.HasLaunched);
-        float y = P.y;
-        Host.Step(5);
-        Assert.True(P.y > y);
+        Assert.True(Game.Player.Movement.LandingSpeed <= 5);   // too slow to bounce
+        Assert.False(Until(() => Game.Player.Movement.LaunchVelocity.y > 0, 3));
+
+        // A fast landing bounces the player, also off an enemy that cannot be squished.
+        Host.Set(other, "_canBeSquished", false);
+        Game.Player.transform.position = other.transform.position + new Vector3(0, 5, 0);
+        Assert.True(Until(() => Game.Player.Movement.LaunchVelocity.y > 10, 120));
+        Assert.Equal(other.gameObject, Game.Player.Movement.Ground);
+        Assert.False(other.IsSquished || other.Health.IsStunned);
 
         enemy.Health.TakeDamage(3, enemy.transform.position, Vector3.back, 1, 1);
         Assert.True(enemy.GetComponent<Animator>().GetBool("Get Squished"));
