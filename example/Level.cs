@@ -1,6 +1,6 @@
 // The level, built in code as Unity would load it from the game's scene: the managers, the camera
-// rig, the player rig, the HUD, a ground, the end waypoint and the pools the player uses. Art is
-// blank: clips, sprites and controllers are empty placeholders.
+// rig, the player rig, the HUD, a ground, the end waypoint, the pools the player uses and a playground
+// of pieces to try the jobs on. Art is blank: clips, sprites and controllers are empty placeholders.
 using System.Collections.Generic;
 using PelneNix.Movement;
 using TMPro;
@@ -101,6 +101,125 @@ public static class Level
         Host.Set(weapon, "_force", 3f);
         Host.Set(weapon, "_shootingPoint", Make("Muzzle", e, new Vector3(0, 1, 0.8f)).transform);
         return enemy;
+    }
+
+    // The playground's pieces, each built as the scene holds it: every part in place before it wakes.
+    public static GameObject Place(string name, Vector3 position, string layer, System.Action<GameObject> parts)
+    {
+        var go = Make(name, null, position, layer);
+        go.SetActive(false);
+        parts(go);
+        go.SetActive(true);
+        return go;
+    }
+
+    // A projectile prefab, for a pool.
+    public static GameObject Bolt(string name = "Bolt", bool trigger = false)
+    {
+        var bolt = Make(name, Prefabs.transform, default, "Projectile");
+        var sphere = bolt.AddComponent<SphereCollider>();
+        sphere.radius = 0.2f;
+        sphere.isTrigger = trigger;
+        bolt.AddComponent<Rigidbody>();
+        return Add<Projectile>(bolt, ("_damage", 1), ("_despawnTime", 2f)).gameObject;
+    }
+
+    // A gun lying on "Pickup" that shoots the pooled Bolts at 20.
+    public static Weapon Gun(string name, Vector3 position, int ammo = 5, params (string field, object value)[] fields) => Place(name, position, "Pickup", go =>
+    {
+        Box(go, new Vector3(0.3f, 0.3f, 0.6f)).gameObject.AddComponent<Rigidbody>();
+        var weapon = Add<Weapon>(go, ("_maxAmmo", ammo), ("_shootingPoint", Make("Muzzle", go.transform, new Vector3(0, 0, 0.5f)).transform),
+            ("_selectedProjectile", Prefabs.transform.Find("Bolt").gameObject), ("_ignoreLayers", (LayerMask)LayerMask.GetMask("Player")),
+            ("_minPower", 20f), ("_despawnTime", 1f));
+        foreach (var (field, value) in fields) Host.Set(weapon, field, value);
+    }).GetComponent<Weapon>();
+
+    public static Health Dummy(Vector3 at, string layer = "Enemy", string name = "Dummy") => Place(name, at, layer, go =>
+        Add<Health>(Box(go, Vector3.one).gameObject, ("_maxHealth", 10), ("_disappearOnDeath", false))).GetComponent<Health>();
+
+    public static Damager Hazard(string name, Vector3 at, params (string, object)[] fields) =>
+        Place(name, at, "Damage", go => Add<Damager>(Box(go, Vector3.one, true).gameObject, fields)).GetComponent<Damager>();
+
+    // A Coin, Heart or Ticket with its spin and its burst.
+    public static GameObject Pickup(string type, int amount, Vector3 position) => Place(type, position, "Collectible", go =>
+    {
+        Add<Collectible>(Box(go, Vector3.one, true).gameObject, ("_type", type), ("_amount", amount),
+            ("_coin", Make("Spin", go.transform).AddComponent<ParticleSystem>()), ("_collect", Make("Burst", go.transform).AddComponent<ParticleSystem>()),
+            ("_collectSound", go.AddComponent<AudioSource>()));
+    });
+
+    // A flat trigger on the ground running T.
+    public static T Trigger<T>(string name, Vector3 position, params (string, object)[] fields) where T : Component =>
+        Place(name, position, "Default", go => Add<T>(Box(go, new Vector3(3, 0.2f, 3), true).gameObject, fields)).GetComponent<T>();
+
+    // A plate, its top, and a gate that rises 3 from A to B.
+    public static PressurePlate Plate(Vector3 at, Vector3 gateAt, bool toggle, out Transform top, out Transform gate)
+    {
+        Transform g = gate = Box(Make("Gate", null, gateAt), new Vector3(0.5f, 3, 3)).transform;
+        var plate = Place("Plate", at, "Default", go => Add<PressurePlate>(Box(go, new Vector3(3, 0.2f, 3), true).gameObject,
+            ("_isToggle", toggle), ("_gate", g), ("_pressurePlate", Make("Top", go.transform).transform), ("_posA", Make("A", null, gateAt).transform),
+            ("_posB", Make("B", null, gateAt + Vector3.up * 3).transform), ("_triggers", (LayerMask)LayerMask.GetMask("Player"))));
+        top = plate.transform.Find("Top");
+        return plate.GetComponent<PressurePlate>();
+    }
+
+    // A lever on "Interact" whose Activator raises the camera.
+    public static Activator Lever(Vector3 at, CinemachineCamera camera) => Place("Lever", at, "Interact", go =>
+        Host.Set(Add<Interactor>(Box(go, Vector3.one).gameObject).GetComponent<Activator>(), "_camera", camera)).GetComponent<Activator>();
+
+    // An NPC to interact with, and its chat bubble with a trigger around it.
+    public static TextBubble Npc(Vector3 position, params string[] sentences)
+    {
+        return Place("Robot", position, "Interact", go =>
+        {
+            Add<Interactor>(Box(go, Vector3.one).gameObject);
+            var b = Make("Bubble", go.transform);
+            var area = b.AddComponent<SphereCollider>();
+            area.radius = 3;
+            area.isTrigger = true;
+            var speech = Make("Speech", b.transform);
+            speech.SetActive(false);
+            Add<TextBubble>(b, ("_activator", go.GetComponent<Activator>()), ("_sentences", sentences),
+                ("_text", Text("Text", speech.transform)), ("_speechBubble", speech), ("_pressE", Make("Press E", b.transform)),
+                ("_camera", Make("Chat Camera", b.transform, new Vector3(0, 0, -3)).AddComponent<CinemachineCamera>()));
+        }).GetComponentInChildren<TextBubble>();
+    }
+
+    // An NPC selling a pooled Ticket from a loot box 3 to its left.
+    public static Shop Shop(Vector3 at, int price, params string[] sentences)
+    {
+        var bubble = Npc(at, sentences);
+        var npc = bubble.transform.parent.gameObject;
+        var box = Add<LootBox>(Make("Loot Box", npc.transform, Vector3.left * 3), ("_activators", new Activator[0]), ("_canDropLoot", true),
+            ("_loot", new List<GameObject> { Prefabs.transform.Find("Ticket").gameObject }), ("_dropAmount", 1), ("_dropPower", 5f));
+        return Add<Shop>(npc, ("_activator", npc.GetComponent<Activator>()), ("_lootBox", box), ("_txtBubble", bubble), ("_price", price));
+    }
+
+    // A chest on "Interact" that drops its loot when interacted with.
+    public static LootBox Chest(Vector3 at, params (string, object)[] fields) => Place("Chest", at, "Interact", go =>
+    {
+        var activator = Add<Interactor>(Box(go, Vector3.one).gameObject).GetComponent<Activator>();
+        var box = Add<LootBox>(go, ("_activators", new[] { activator }), ("_canDropLoot", true), ("_dropAmount", 3), ("_dropPower", 4f));
+        foreach (var (field, value) in fields) Host.Set(box, field, value);
+    }).GetComponent<LootBox>();
+
+    // A crate of 1 health that breaks into three pieces, or explodes.
+    public static Shatterer Crate(Vector3 at, bool explosive)
+    {
+        var pieces = Make("Broken Crate", Prefabs.transform);
+        for (int i = 0; i < 3; i++)
+        {
+            var piece = Box(Make("Piece", pieces.transform, new Vector3(i * 0.3f - 0.3f, 0, 0), "Debris"), Vector3.one * 0.3f).gameObject;
+            piece.AddComponent<Rigidbody>().isKinematic = true;
+            piece.AddComponent<MeshRenderer>();
+        }
+        return Place("Crate", at, "Default", go =>
+        {
+            Add<Health>(Box(go, Vector3.one).gameObject, ("_maxHealth", 1), ("_disappearOnDeath", false));
+            go.AddComponent<MeshRenderer>();
+            Add<Shatterer>(go, ("_brokenPrefab", pieces), ("_explosiveForce", 20f), ("_isExplosive", explosive),
+                ("_explosionPoint", Make("Hit", go.transform).transform), ("_altExplosionPoint", go.transform));
+        }).GetComponent<Shatterer>();
     }
 
     static void Build()
@@ -316,6 +435,39 @@ public static class Level
         Add<Projectile>(bolt, ("_force", 3f), ("_despawnTime", 3f));
         pooler._pools.Add(new ObjectPooler.Pool { prefab = bolt, size = 10 });
         Add<Spawner>(Make("Spawner", null, new Vector3(20, 0, 60)), ("_initialCount", 2));
+
+        // The playground (+x, -z), beside a path at z = -24.8 from x = 23: a checkpoint, a coin, spikes, a heart,
+        // a pressure plate and its gate, a lever raising a camera, a dummy, a crate and a hanging target that drop
+        // a pooled coin towards the path when hit, two guns, a chest, an NPC, a shop selling pooled tickets, lava.
+        var coin = Pickup("Coin", 5, default);
+        foreach (var loot in new[] { coin, Pickup("Ticket", 1, default) })
+        {
+            loot.transform.SetParent(prefabs.transform);
+            loot.AddComponent<Rigidbody>();
+            loot.AddComponent<SphereCollider>().radius = 0.2f;
+            pooler._pools.Add(new ObjectPooler.Pool { prefab = loot, size = 8 });
+        }
+        pooler._pools.Add(new ObjectPooler.Pool { prefab = Bolt(), size = 5 });
+        Trigger<Checkpoint>("Droid", new Vector3(23.7f, 0, -24.8f));
+        Pickup("Coin", 5, new Vector3(28.3f, 1, -24.8f));
+        Hazard("Spikes", new Vector3(30.7f, 0.5f, -26.6f), ("_damage", 1), ("_force", 3f));
+        Pickup("Heart", 1, new Vector3(33, 1, -24.8f));
+        Lever(new Vector3(35.3f, 1, -23.2f), Make("Lever Camera", null, new Vector3(38, 6, -36)).AddComponent<CinemachineCamera>());
+        Plate(new Vector3(35.3f, 0, -24.8f), new Vector3(38, 0, -28.5f), false, out _, out _);
+        foreach (var health in new[] { Dummy(new Vector3(40, 1, -23.2f)), Crate(new Vector3(44.6f, 0.5f, -26.4f), false).GetComponent<Health>(),
+            Dummy(new Vector3(46.5f, 3, -22), name: "Target") })
+        {
+            health.transform.rotation = Quaternion.LookRotation(Vector3.forward * (-24.8f - health.transform.position.z));
+            Host.Set(health, "_dropsLoot", true);
+            Host.Set(health, "_lootBox", Add<LootBox>(health.gameObject, ("_activators", new Activator[0]), ("_canDropLoot", true),
+                ("_loot", new List<GameObject> { coin }), ("_dropAmount", 1), ("_dropPower", 3f)));
+        }
+        Gun("Blaster", new Vector3(44.2f, 0.5f, -23.4f));
+        Gun("Zapper", new Vector3(45, 0.5f, -23.4f));
+        Chest(new Vector3(49.3f, 0.5f, -23.2f), ("_loot", new List<GameObject> { coin, coin, coin })).transform.rotation = Quaternion.Euler(0, 180, 0);
+        Npc(new Vector3(49.3f, 1, -26.4f), "Welcome to the playground!", "Mind the lava.");
+        Shop(new Vector3(53.9f, 1, -23.2f), 25, "Train tickets, 25 coins.").transform.rotation = Quaternion.Euler(0, 180, 0);
+        Hazard("Lava", new Vector3(58.6f, 0.5f, -26.6f), ("_instaKill", true));
 
         // The intro, as the scene's timeline runs it: its end (the scene's signal) lets the player
         // move and fall.

@@ -27,45 +27,12 @@ public class CombatTests
 
     static List<GameObject> Spawned(string pool) => ObjectPooler.Singleton._poolDictionary[pool].Where(o => o.activeSelf).ToList();
 
-    // Built inactive, as a scene holds it, so that its components wake together on Show.
-    static GameObject Thing(string name, Vector3 at, string layer = "Default", float size = 1, bool trigger = false)
-    {
-        var go = Level.Make(name, null, at, layer);
-        go.SetActive(false);
-        Level.Box(go, Vector3.one * size, trigger);
-        return go;
-    }
-
-    static T Show<T>(T c) where T : Component
-    {
-        c.gameObject.SetActive(true);
-        return c;
-    }
-
-    static Health Dummy(Vector3 at, string layer = "Enemy", int health = 10) =>
-        Show(Level.Add<Health>(Thing("Dummy", at, layer), ("_maxHealth", health), ("_disappearOnDeath", false)));
-
-    static GameObject Bolt(string name = "Bolt", bool trigger = false)
-    {
-        var bolt = Level.Make(name, Level.Prefabs.transform, default, "Projectile");
-        var sphere = bolt.AddComponent<SphereCollider>();
-        sphere.radius = 0.2f;
-        sphere.isTrigger = trigger;
-        bolt.AddComponent<Rigidbody>();
-        Level.Add<Projectile>(bolt, ("_damage", 1), ("_despawnTime", 2f));
-        return Pool(bolt);
-    }
-
-    // A gun the player holds from the start (Loadout's default weapons), shooting Bolts at 20.
+    // A gun the player holds from the start (Loadout's default weapons).
     static Weapon Gun(int ammo, params (string, object)[] fields)
     {
-        var gun = Thing("Blaster", new Vector3(3, 1, 0), "Pickup", 0.5f);
-        var muzzle = Level.Make("Muzzle", gun.transform, new Vector3(0, 0, 0.5f));
-        var weapon = Level.Add<Weapon>(gun, ("_maxAmmo", ammo), ("_shootingPoint", muzzle.transform), ("_selectedProjectile", Bolt()),
-            ("_ignoreLayers", (LayerMask)LayerMask.GetMask("Player")), ("_minPower", 20f), ("_despawnTime", 1f));
-        foreach (var (field, value) in fields) Host.Set(weapon, field, value);
-        Host.Set(Game.Player.Loadout, "_defaultWeapons", new[] { gun });
-        return Show(weapon);
+        var gun = Level.Gun("Blaster", new Vector3(3, 1, 0), ammo, fields);
+        Host.Set(Game.Player.Loadout, "_defaultWeapons", new[] { gun.gameObject });
+        return gun;
     }
 
     static void Hold(string control, int frames)
@@ -101,7 +68,7 @@ public class CombatTests
     [Fact]
     public void AimingReachesTenUnitsOverNothingStopsOnAHitAndToggles()
     {
-        Begin();
+        Begin(() => GameObject.Find("Cliff").SetActive(false));
         var aimer = Game.Player.Aimer;
         Hold(Aim, 5);
         Assert.InRange(Vector3.Distance(aimer.Target.position, Camera.main.transform.position), 10f, 10.6f);
@@ -169,7 +136,7 @@ public class CombatTests
     public void AProjectileDamagesWhatItHitsWithKnockBackAndStops()
     {
         Health target = null;
-        Begin(() => { Gun(3); target = Dummy(new Vector3(0.4f, 1.2f, 6)); });
+        Begin(() => { Gun(3); target = Level.Dummy(new Vector3(0.4f, 1.2f, 6)); });
         Vector3 knockBack = default;
         target.OnDamageTaken += (damage, direction, power, recover) => knockBack = direction;
         Game.Press(Fire);
@@ -184,7 +151,7 @@ public class CombatTests
     public void AProjectileSparesIgnoredLayersHitsAsATriggerAndDespawnsAfterItsTime()
     {
         Health ghost = null, target = null;
-        Begin(() => { Bolt(); Bolt("Spark", true); ghost = Dummy(new Vector3(3, 1, 3), "Player"); target = Dummy(new Vector3(-3, 1, 3)); });
+        Begin(() => { Pool(Level.Bolt("Spark", true)); ghost = Level.Dummy(new Vector3(3, 1, 3), "Player"); target = Level.Dummy(new Vector3(-3, 1, 3)); });
         var bolt = ObjectPooler.Singleton.SpawnFromPool("Bolt", new Vector3(3, 2, 3));
         bolt.GetComponent<Projectile>().IgnoreLayers = LayerMask.GetMask("Player");
         ObjectPooler.Singleton.SpawnFromPool("Spark", new Vector3(-3, 2, 3));
@@ -207,7 +174,7 @@ public class CombatTests
         Health target = null;
         Begin(() =>
         {
-            target = Dummy(new Vector3(0, 1, 1.5f));
+            target = Level.Dummy(new Vector3(0, 1, 1.5f));
             var fist = Level.Add<Interactor>(Level.Make("Other Fist", Game.Player.transform, new Vector3(0, 1.2f, 0.7f), "Player"));
             Game.Player.Hands.ContactPoints.Add(fist);
         });
@@ -326,7 +293,7 @@ public class CombatTests
     [Fact]
     public void AHazardHurtsWithKnockBackOrKillsAtOnce()
     {
-        Begin(() => Show(Level.Add<Damager>(Thing("Spikes", new Vector3(0, 0.5f, 1.5f), "Damage", 1, true), ("_damage", 1))));
+        Begin(() => Level.Hazard("Spikes", new Vector3(0, 0.5f, 1.5f), ("_damage", 1)));
         var player = Game.Player;
         Hold("<Keyboard>/w", 30);
         Host.Release("<Keyboard>/w");
@@ -335,7 +302,7 @@ public class CombatTests
         Assert.True(player.transform.position.y > 1);
         Assert.True(player.transform.position.z < 0);
 
-        Begin(() => Show(Level.Add<Damager>(Thing("Lava", new Vector3(0, 0.5f, 1.5f), "Damage", 1, true), ("_instaKill", true))));
+        Begin(() => Level.Hazard("Lava", new Vector3(0, 0.5f, 1.5f), ("_instaKill", true)));
         Hold("<Keyboard>/w", 30);
         Assert.True(Game.Player.Health.IsDead);
         Assert.Equal(2, Game.Player.Health.LivesRemaining);
@@ -345,26 +312,13 @@ public class CombatTests
 
     #region J22 loot, J23 breakables
 
-    static GameObject Coin() => Pool(Level.Make("Coin", Level.Prefabs.transform, default, "Collectible"), 12);
-
-    static LootBox Chest(Vector3 at, params (string, object)[] fields)
-    {
-        var chest = Thing("Chest", at, "Interact");
-        var activator = Level.Add<Interactor>(chest).GetComponent<Activator>();
-        var box = Level.Add<LootBox>(chest, ("_activators", new[] { activator }), ("_canDropLoot", true), ("_dropAmount", 3), ("_dropPower", 4f));
-        foreach (var (field, value) in fields) Host.Set(box, field, value);
-        return Show(box);
-    }
-
     [Fact]
     public void InteractingWithALootBoxDropsItsItemsOneByOneOnce()
     {
         Begin(() =>
         {
-            var coin = Coin();
-            coin.AddComponent<SphereCollider>().radius = 0.2f;
-            coin.AddComponent<Rigidbody>();
-            Chest(new Vector3(0, 0.5f, 1.5f), ("_loot", new List<GameObject> { coin, coin, coin }));
+            var coin = Level.Prefabs.transform.Find("Coin").gameObject;
+            Level.Chest(new Vector3(0, 0.5f, 1.5f), ("_loot", new List<GameObject> { coin, coin, coin }));
         });
         Game.Press(Interact);
         Assert.Single(Spawned("Coin"));
@@ -387,12 +341,12 @@ public class CombatTests
         var dummies = new List<Health>();
         Begin(() =>
         {
-            var coin = Coin();
+            var coin = Pool(Level.Make("Token", Level.Prefabs.transform, default, "Collectible"), 12);
             var loot = new List<GameObject> { coin, coin, coin };
-            Chest(new Vector3(0, 0.5f, 1.5f), ("_loot", loot.Take(1).ToList()), ("_infiniteLoot", true), ("_dropAmount", 1));
+            Level.Chest(new Vector3(0, 0.5f, 1.5f), ("_loot", loot.Take(1).ToList()), ("_infiniteLoot", true), ("_dropAmount", 1));
             foreach (var rule in new[] { "_dropsLoot", "_dropsLootOnDeath", "_randomize" })
             {
-                var box = Chest(new Vector3(dummies.Count * 3 + 3, 0.5f, 5), ("_loot", loot), ("_dropAmount", 1));
+                var box = Level.Chest(new Vector3(dummies.Count * 3 + 3, 0.5f, 5), ("_loot", loot), ("_dropAmount", 1));
                 var health = Level.Add<Health>(box.gameObject, ("_maxHealth", 3), ("_dropsLoot", true), ("_lootBox", box), ("_disappearOnDeath", false));
                 if (rule != "_dropsLoot") Host.Set(health, rule, true);
                 boxes.Add(box);
@@ -404,38 +358,21 @@ public class CombatTests
             Game.Press(Interact);
             Host.Step(30);
         }
-        Assert.Equal(3, Spawned("Coin").Count(c => c.transform.position.x < 1));
+        Assert.Equal(3, Spawned("Token").Count(c => c.transform.position.x < 1));
         for (int hit = 0; hit < 3; hit++)
         {
             foreach (var health in dummies) health.TakeDamage(1, Vector3.zero, Vector3.zero, 0, 1);
             Host.Step(30);
         }
         // Every hit drops; only the death drops; health 3 drops from 1 (Random.Range(1, 2)) down.
-        Assert.Equal(new[] { 3, 1, 2 }, boxes.Select(b => Spawned("Coin").Count(c => c.transform.position == b.transform.position)));
-    }
-
-    static Shatterer Crate(Vector3 at, bool explosive)
-    {
-        var pieces = Level.Make("Broken Crate", Level.Prefabs.transform);
-        for (int i = 0; i < 3; i++)
-        {
-            var piece = Level.Make("Piece", pieces.transform, new Vector3(i * 0.3f - 0.3f, 0, 0), "Debris");
-            Level.Box(piece, Vector3.one * 0.3f);
-            piece.AddComponent<Rigidbody>().isKinematic = true;
-            piece.AddComponent<MeshRenderer>();
-        }
-        var crate = Thing("Crate", at);
-        crate.AddComponent<MeshRenderer>();
-        Level.Add<Health>(crate, ("_maxHealth", 1), ("_disappearOnDeath", false));
-        return Show(Level.Add<Shatterer>(crate, ("_brokenPrefab", pieces), ("_explosiveForce", 20f), ("_isExplosive", explosive),
-            ("_explosionPoint", Level.Make("Hit", crate.transform).transform), ("_altExplosionPoint", crate.transform)));
+        Assert.Equal(new[] { 3, 1, 2 }, boxes.Select(b => Spawned("Token").Count(c => c.transform.position == b.transform.position)));
     }
 
     [Fact]
     public void ABreakableSwapsInPiecesThatFlyApartSinkAndGoWithIt()
     {
         Shatterer crate = null;
-        Begin(() => crate = Crate(new Vector3(-3, 0.5f, 3), false));
+        Begin(() => crate = Level.Crate(new Vector3(-3, 0.5f, 3), false));
         crate.GetComponent<Health>().TakeDamage(1, new Vector3(-3, 0.5f, 3.5f), Vector3.back, 10, 1);
         Host.Step();
         Assert.False(crate.GetComponent<Renderer>().enabled);
@@ -459,9 +396,9 @@ public class CombatTests
         Begin(() =>
         {
             Pool(Level.Make("Explosion", Level.Prefabs.transform));
-            crate = Crate(new Vector3(-3, 0.5f, 3), true);
-            near = Dummy(new Vector3(-5, 0.5f, 3));
-            far = Dummy(new Vector3(-8, 0.5f, 3));
+            crate = Level.Crate(new Vector3(-3, 0.5f, 3), true);
+            near = Level.Dummy(new Vector3(-5, 0.5f, 3));
+            far = Level.Dummy(new Vector3(-8, 0.5f, 3));
         });
         crate.GetComponent<Health>().TakeDamage(1, new Vector3(-3, 0.5f, 3.5f), Vector3.back, 10, 1);
         var explosion = Assert.Single(Spawned("Explosion"));

@@ -24,78 +24,6 @@ public class WorldTests
 
     static float Z => P.transform.position.z;
 
-    // Builds an object as the scene holds it: every part in place before it wakes.
-    static GameObject Build(string name, Vector3 position, string layer, Action<GameObject> parts)
-    {
-        var go = Level.Make(name, null, position, layer);
-        go.SetActive(false);
-        parts(go);
-        go.SetActive(true);
-        return go;
-    }
-
-    static Weapon Gun(string name, Vector3 position, int ammo = 5) => Build(name, position, "Pickup", go =>
-    {
-        go.AddComponent<Rigidbody>();
-        Level.Box(go, new Vector3(0.3f, 0.3f, 0.6f));
-        Level.Add<Weapon>(go, ("_maxAmmo", ammo));
-    }).GetComponent<Weapon>();
-
-    static GameObject Pickup(string type, int amount, Vector3 position) => Build(type, position, "Collectible", go =>
-    {
-        Level.Box(go, Vector3.one, true);
-        var spin = Level.Make("Spin", go.transform).AddComponent<ParticleSystem>();
-        var burst = Level.Make("Burst", go.transform).AddComponent<ParticleSystem>();
-        Level.Add<Collectible>(go, ("_type", type), ("_amount", amount), ("_coin", spin), ("_collect", burst),
-            ("_collectSound", go.AddComponent<AudioSource>()));
-    });
-
-    static T Trigger<T>(string name, float z, params (string, object)[] fields) where T : Component =>
-        Build(name, new Vector3(0, 0, z), "Default", go =>
-        {
-            Level.Box(go, new Vector3(3, 0.2f, 3), true);
-            Level.Add<T>(go, fields);
-        }).GetComponent<T>();
-
-    // A plate under the player, its top, and a gate that rises 3 from A to B beside it.
-    static PressurePlate Plate(bool toggle, out Transform top, out Transform gate)
-    {
-        Transform t = null, g = gate = Level.Make("Gate").transform;
-        var a = Level.Make("A", null, new Vector3(5, 0, 0)).transform;
-        var b = Level.Make("B", null, new Vector3(5, 3, 0)).transform;
-        var plate = Build("Plate", Vector3.zero, "Default", go =>
-        {
-            Level.Box(go, new Vector3(3, 0.2f, 3), true);
-            t = Level.Make("Top", go.transform).transform;
-            Level.Add<PressurePlate>(go, ("_isToggle", toggle), ("_gate", g), ("_pressurePlate", t), ("_posA", a), ("_posB", b),
-                ("_triggers", (LayerMask)LayerMask.GetMask("Player")));
-        }).GetComponent<PressurePlate>();
-        top = t;
-        return plate;
-    }
-
-    // An NPC to interact with, and its chat bubble with a trigger around it.
-    static TextBubble Npc(Vector3 position, params string[] sentences)
-    {
-        TextBubble bubble = null;
-        Build("Robot", position, "Interact", go =>
-        {
-            Level.Box(go, Vector3.one);
-            Level.Add<Interactor>(go);
-            var b = Level.Make("Bubble", go.transform);
-            var area = b.AddComponent<SphereCollider>();
-            area.radius = 3;
-            area.isTrigger = true;
-            var speech = Level.Make("Speech", b.transform);
-            speech.SetActive(false);
-            bubble = Level.Add<TextBubble>(b, ("_activator", go.GetComponent<Activator>()), ("_sentences", sentences),
-                ("_text", Level.Make("Text", speech.transform).AddComponent<TextMeshProUGUI>()), ("_speechBubble", speech),
-                ("_pressE", Level.Make("Press E", b.transform)),
-                ("_camera", Level.Make("Chat Camera", b.transform, new Vector3(0, 0, -3)).AddComponent<CinemachineCamera>()));
-        });
-        return bubble;
-    }
-
     static CinemachineVirtualCameraBase ActiveCamera => (CinemachineVirtualCameraBase)Camera.main.GetComponent<CinemachineBrain>().ActiveVirtualCamera;
 
     static string Said(TextBubble bubble) => bubble.GetComponentInChildren<TextMeshProUGUI>(true).text;
@@ -107,14 +35,8 @@ public class WorldTests
     {
         Game.Start();
         var cam = Level.Make("Lever Camera").AddComponent<CinemachineCamera>();
-        var lever = Build("Lever", new Vector3(0, 1, 1.5f), "Interact", go =>
-        {
-            Level.Box(go, Vector3.one);
-            Level.Add<Interactor>(go);
-            Host.Set(go.GetComponent<Activator>(), "_camera", cam);
-        });
         int priorityAtActivation = -1;
-        lever.GetComponent<Activator>().OnActivate += () => priorityAtActivation = cam.Priority;
+        Level.Lever(new Vector3(0, 1, 1.5f), cam).OnActivate += () => priorityAtActivation = cam.Priority;
         Game.Press(E);
         Assert.Equal(0, priorityAtActivation);
         Assert.Equal(5, cam.Priority);
@@ -134,8 +56,8 @@ public class WorldTests
     public void InteractPicksUpWeaponsSwitchCyclesThemCancelDropsTheHeldOne()
     {
         Game.Start();
-        var blaster = Gun("Blaster", new Vector3(-0.4f, 0.5f, 1.4f));
-        var zapper = Gun("Zapper", new Vector3(0.4f, 0.5f, 1.4f));
+        var blaster = Level.Gun("Blaster", new Vector3(-0.4f, 0.5f, 1.4f));
+        var zapper = Level.Gun("Zapper", new Vector3(0.4f, 0.5f, 1.4f));
         Game.Press(E);
         Assert.Same(blaster, P.SelectedWeapon);
         Assert.Equal(P.Loadout.HoldingPoint.position, blaster.transform.position);
@@ -163,15 +85,15 @@ public class WorldTests
         Game.Press(Q);
         Game.Press(X);
         Assert.Same(P.Hands, P.SelectedWeapon);
-        var empty = Gun("Empty", new Vector3(0, 0.5f, 1.4f), 0);
+        var empty = Level.Gun("Empty", new Vector3(0, 0.5f, 1.4f), 0);
         Game.Press(E);
         Assert.Same(P.Hands, P.SelectedWeapon);
         empty.gameObject.SetActive(false);
-        var blaster = Gun("Blaster", new Vector3(-0.4f, 0.5f, 1.4f));
-        var zapper = Gun("Zapper", new Vector3(0.4f, 0.5f, 1.4f));
+        var blaster = Level.Gun("Blaster", new Vector3(-0.4f, 0.5f, 1.4f));
+        var zapper = Level.Gun("Zapper", new Vector3(0.4f, 0.5f, 1.4f));
         Game.Press(E);
         Game.Press(E);
-        var duck = Gun("Rubber Duck", new Vector3(0, 0.5f, 1.4f));
+        var duck = Level.Gun("Rubber Duck", new Vector3(0, 0.5f, 1.4f));
         Game.Press(E);
         Assert.Same(duck, P.SelectedWeapon);
         Assert.True(zapper.gameObject.activeSelf);
@@ -194,7 +116,7 @@ public class WorldTests
     public void WalkingIntoACoinAddsItToTheCountAndTheHud()
     {
         Game.Start();
-        var coin = Pickup("Coin", 5, new Vector3(0, 1, 3));
+        var coin = Level.Pickup("Coin", 5, new Vector3(0, 1, 3));
         Walk(W, () => Z > 3);
         Assert.Equal(5, P.Collector.CointCount);
         Assert.Equal(1, GameManager.Singleton.CoinsCollected);
@@ -211,10 +133,10 @@ public class WorldTests
     {
         Game.Start();
         Host.Set(P.Health, "_currentHealth", 2);
-        Pickup("Heart", 10, Vector3.up);
-        Pickup("Ticket", 1, Vector3.up);
-        var coin = Pickup("Coin", 1, Vector3.up);
-        var far = Pickup("Coin", 1, new Vector3(0, 1, 50));
+        Level.Pickup("Heart", 10, Vector3.up);
+        Level.Pickup("Ticket", 1, Vector3.up);
+        var coin = Level.Pickup("Coin", 1, Vector3.up);
+        var far = Level.Pickup("Coin", 1, new Vector3(0, 1, 50));
         Host.Step(2);
         coin.transform.position = new Vector3(0, 1, 20);
         Host.Step(2);
@@ -238,7 +160,7 @@ public class WorldTests
     public void WalkingIntoACheckpointShowsItsScreenSetsTheRespawnPointAndCountsItOnce()
     {
         Game.Start();
-        var droid = Trigger<Checkpoint>("Droid", 3);
+        var droid = Level.Trigger<Checkpoint>("Droid", new Vector3(0, 0, 3));
         Walk(W, () => Z > 5);
         Assert.True(UIManager.Singleton.CheckPointScreen.activeSelf);
         Assert.InRange(GameManager.Singleton.RespawnPoint.z, 1, 2);
@@ -249,7 +171,7 @@ public class WorldTests
         Host.Step();
         Assert.InRange(GameManager.Singleton.RespawnPoint.z, Z - 0.3f, Z);
         Assert.Equal("Optional: Find 6 droids (1/6)", UIManager.Singleton.ObjectiveDroids.text);
-        var second = Trigger<Checkpoint>("Droid", Z);
+        var second = Level.Trigger<Checkpoint>("Droid", new Vector3(0, 0, Z));
         Host.Step();
         Assert.Equal("Optional: Find 6 droids (2/6)", UIManager.Singleton.ObjectiveDroids.text);
         Assert.Equal(new List<GameObject> { droid.gameObject, second.gameObject }, GameManager.Singleton.Checkpoints);
@@ -259,7 +181,7 @@ public class WorldTests
     public void StandingOnAPressurePlateSinksItMovesItsGateAndFiresItsActivator()
     {
         Game.Start();
-        var plate = Plate(false, out var top, out var gate);
+        var plate = Level.Plate(Vector3.zero, new Vector3(5, 0, 0), false, out var top, out var gate);
         int fired = 0;
         plate.GetComponent<Activator>().OnActivate += () => fired++;
         Host.Step(40);
@@ -278,7 +200,7 @@ public class WorldTests
     public void ATogglePlateFlipsOnEachEntryOnly()
     {
         Game.Start();
-        var plate = Plate(true, out _, out _);
+        var plate = Level.Plate(Vector3.zero, new Vector3(5, 0, 0), true, out _, out _);
         int fired = 0;
         plate.GetComponent<Activator>().OnActivate += () => fired++;
         Host.Step();
@@ -301,7 +223,7 @@ public class WorldTests
     public void WaypointsFireOnEnterAndExitTheEndShowsOnceObjectivesAreMetAndStopsThePlayer()
     {
         Game.Start();
-        var waypoint = Trigger<Waypoint>("Waypoint", 3, ("_triggers", (LayerMask)LayerMask.GetMask("Player"))).GetComponent<Activator>();
+        var waypoint = Level.Trigger<Waypoint>("Waypoint", new Vector3(0, 0, 3), ("_triggers", (LayerMask)LayerMask.GetMask("Player"))).GetComponent<Activator>();
         var log = new List<string>();
         waypoint.OnActivate += () => log.Add("enter");
         waypoint.OnDeactivate += () => log.Add("exit");
@@ -328,7 +250,7 @@ public class WorldTests
     public void InteractNearAnNpcOpensItsBubbleTypesEachSentenceThenCloses()
     {
         Game.Start();
-        var bubble = Npc(new Vector3(0, 1, 2), "Hello there.", "Bye.");
+        var bubble = Level.Npc(new Vector3(0, 1, 2), "Hello there.", "Bye.");
         var speech = bubble.transform.Find("Speech").gameObject;
         Host.Step();
         Game.Press(E);
@@ -351,7 +273,7 @@ public class WorldTests
     public void WalkingAwayEndsTheChatAndInteractFarAwayDoesNotChat()
     {
         Game.Start();
-        var bubble = Npc(new Vector3(0, 1, 2), "Hello there.");
+        var bubble = Level.Npc(new Vector3(0, 1, 2), "Hello there.");
         var speech = bubble.transform.Find("Speech").gameObject;
         Host.Step();
         Game.Press(E);
@@ -366,34 +288,23 @@ public class WorldTests
     [Fact]
     public void AShopDropsItsLootAndThanksOnlyWithEnoughCoins()
     {
-        Game.Start(false);
-        var prefabs = Level.Make("Shop Prefabs");
-        prefabs.SetActive(false);
-        var gem = Level.Make("Gem", prefabs.transform);
-        gem.AddComponent<Rigidbody>();
-        gem.AddComponent<SphereCollider>().radius = 0.2f;
-        ObjectPooler.Singleton._pools.Add(new ObjectPooler.Pool { prefab = gem, size = 2 });
-        Host.Step(Mathf.CeilToInt(Level.IntroLength * 60) + 2);
-        var bubble = Npc(new Vector3(0, 1, 2), "Gems, 250 coins.");
-        var box = Build("Loot Box", new Vector3(3, 1, 2), "Default", go => Level.Add<LootBox>(go, ("_activators", new Activator[0]),
-            ("_canDropLoot", true), ("_loot", new List<GameObject> { gem }), ("_dropAmount", 1), ("_dropPower", 5f)));
-        Level.Add<Shop>(bubble.transform.parent.gameObject, ("_activator", bubble.GetComponentInParent<Activator>()),
-            ("_lootBox", box.GetComponent<LootBox>()), ("_txtBubble", bubble));
+        Game.Start();
+        var bubble = Level.Shop(new Vector3(0, 1, 2), 250, "Tickets, 250 coins.").GetComponentInChildren<TextBubble>();
         Host.Set(P.Collector, "_coinCount", 100);
         Host.Step();
         Game.Press(E);
         Host.Step(60);
-        Assert.Equal("Gems, 250 coins.", Said(bubble));
-        Assert.Null(GameObject.Find("Gem"));
+        Assert.Equal("Tickets, 250 coins.", Said(bubble));
+        Assert.Null(GameObject.Find("Ticket"));
         Game.Press(E);
         Host.Set(P.Collector, "_coinCount", 300);
         Host.Step();
         Game.Press(E);
         Host.Step(90);
         Assert.Equal("A fine choice! Come back anytime.", Said(bubble));
-        var dropped = GameObject.Find("Gem");
+        var dropped = GameObject.Find("Ticket");
         Assert.NotNull(dropped);
-        Assert.True(Vector3.Distance(dropped.transform.position, box.transform.position) > 1);
+        Assert.True(Vector3.Distance(dropped.transform.position, new Vector3(-3, 1, 2)) > 1);
     }
 
     #endregion
