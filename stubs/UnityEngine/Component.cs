@@ -42,7 +42,7 @@ namespace UnityEngine
             {
                 if (_enabled == value) return;
                 _enabled = value;
-                if (_gameObject != null && !Engine.Building) Engine.Refresh(_gameObject);
+                if (_gameObject != null) Engine.Refresh(_gameObject);
             }
         }
 

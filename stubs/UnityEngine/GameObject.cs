@@ -76,7 +76,7 @@ namespace UnityEngine
                 foreach (var r in new[] { req.m_Type0, req.m_Type1, req.m_Type2 })
                     if (r != null && GetComponent(r) == null && r != typeof(Transform)) AddComponent(r);
             var c = AddComponentRaw(type);
-            if (!Engine.Building) Engine.Refresh(this);
+            Engine.Refresh(this);
             return c;
         }
 

@@ -54,11 +54,10 @@ namespace UnityEngine
             }
             GameObject source = original is GameObject g ? g : ((Component)original).gameObject;
             var map = new Dictionary<object, object>(ReferenceEqualityComparer.Instance);
-            var created = new List<GameObject>();
             bool outer = Engine.BeginBuild();
-            GameObject clone = CloneTree(source, map, created);
+            GameObject clone = CloneTree(source, map);
             foreach (var pair in map)
-                if (pair.Key is Component c && !(c is Transform)) CopyFields(c, pair.Value, map, Engine.IsStandIn(c.GetType()));
+                if (pair.Key is Component c && !(c is Transform)) CopyFields(c, pair.Value, map, false);
             clone.name = source.name + "(Clone)";
             Transform t = clone.transform;
             if (parent != null) t.SetParent(parent, worldStays && position == null);
@@ -67,7 +66,7 @@ namespace UnityEngine
             return original is GameObject ? clone : (Object)map[original];
         }
 
-        static GameObject CloneTree(GameObject source, Dictionary<object, object> map, List<GameObject> created)
+        static GameObject CloneTree(GameObject source, Dictionary<object, object> map)
         {
             var go = new GameObject(source.name, source.transform is RectTransform ? new[] { typeof(RectTransform) } : Type.EmptyTypes);
             go.layer = source.layer;
@@ -84,7 +83,7 @@ namespace UnityEngine
                 map[c] = copy;
             }
             foreach (Transform child in source.transform)
-                CloneTree(child.gameObject, map, created).transform.SetParentRaw(go.transform);
+                CloneTree(child.gameObject, map).transform.SetParentRaw(go.transform);
             return go;
         }
 
