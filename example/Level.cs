@@ -203,7 +203,8 @@ public static class Level
         foreach (var (field, value) in fields) Host.Set(box, field, value);
     }).GetComponent<LootBox>();
 
-    // A crate of 1 health that breaks into three pieces, or explodes.
+    // A crate of 1 health that breaks into three pieces, or explodes; a punch (power 250) throws the
+    // pieces a few metres, an explosive one multiplying its power by 10.
     public static Shatterer Crate(Vector3 at, bool explosive)
     {
         var pieces = Make("Broken Crate", Prefabs.transform);
@@ -217,7 +218,7 @@ public static class Level
         {
             Add<Health>(Box(go, Vector3.one).gameObject, ("_maxHealth", 1), ("_disappearOnDeath", false));
             go.AddComponent<MeshRenderer>();
-            Add<Shatterer>(go, ("_brokenPrefab", pieces), ("_explosiveForce", 20f), ("_isExplosive", explosive),
+            Add<Shatterer>(go, ("_brokenPrefab", pieces), ("_explosiveForce", explosive ? 0.2f : 2f), ("_isExplosive", explosive),
                 ("_explosionPoint", Make("Hit", go.transform).transform), ("_altExplosionPoint", go.transform));
         }).GetComponent<Shatterer>();
     }
@@ -235,7 +236,7 @@ public static class Level
         var playable = directorObject.AddComponent<PlayableDirector>();
         var director = Add<Director>(directorObject, ("_dir", playable), ("_cutscenes", new List<TimelineAsset>()));
         var pooler = Add<ObjectPooler>(Make("Object Pooler"), ("_pools", new List<ObjectPooler.Pool>()));
-        foreach (var effect in new[] { "Smoke Land", "Smoke Poof", "Impact" })
+        foreach (var effect in new[] { "Smoke Land", "Smoke Poof", "Impact", "Explosion" })
             pooler._pools.Add(new ObjectPooler.Pool { prefab = Make(effect, prefabs.transform), size = 5 });
         Add<AIManager>(Make("AI Manager"));
 
@@ -321,8 +322,8 @@ public static class Level
         var cameraController = Add<CameraController>(playerCamera, ("_pivot", pivot.transform), ("_target", p),
             ("_collisionMask", (LayerMask)LayerMask.GetMask("Player")));
 
-        // Managers' references
-        var end = Make("End", null, new Vector3(0, 0, 500));
+        // Managers' references; the end, 12 behind the start (-z)
+        var end = Make("End", null, new Vector3(0, 0, -12));
         Box(end, new Vector3(4, 4, 4), true);
         var endWaypoint = Add<Waypoint>(end, ("_triggers", (LayerMask)LayerMask.GetMask("Player")));
         Host.Set(game, "_activator", end.GetComponent<Activator>());
@@ -436,9 +437,10 @@ public static class Level
         pooler._pools.Add(new ObjectPooler.Pool { prefab = bolt, size = 10 });
         Add<Spawner>(Make("Spawner", null, new Vector3(20, 0, 60)), ("_initialCount", 2));
 
-        // The playground (+x, -z), beside a path at z = -24.8 from x = 23: a checkpoint, a coin, spikes, a heart,
-        // a pressure plate and its gate, a lever raising a camera, a dummy, a crate and a hanging target that drop
-        // a pooled coin towards the path when hit, two guns, a chest, an NPC, a shop selling pooled tickets, lava.
+        // The playground (+x, -z), beside a path at z = -24.8 from x = 23: a checkpoint with an explosive crate, a
+        // coin, spikes, a heart, a pressure plate and its gate, a lever raising a camera, a dummy, a crate and a hanging
+        // target that drop a pooled coin towards the path when hit, two guns, a chest, an NPC, a shop selling pooled
+        // tickets, lava.
         var coin = Pickup("Coin", 5, default);
         foreach (var loot in new[] { coin, Pickup("Ticket", 1, default) })
         {
@@ -449,6 +451,7 @@ public static class Level
         }
         pooler._pools.Add(new ObjectPooler.Pool { prefab = Bolt(), size = 5 });
         Trigger<Checkpoint>("Droid", new Vector3(23.7f, 0, -24.8f));
+        Crate(new Vector3(23.7f, 0.5f, -26.4f), true).name = "Explosive Crate";
         Pickup("Coin", 5, new Vector3(28.3f, 1, -24.8f));
         Hazard("Spikes", new Vector3(30.7f, 0.5f, -26.6f), ("_damage", 1), ("_force", 3f));
         Pickup("Heart", 1, new Vector3(33, 1, -24.8f));

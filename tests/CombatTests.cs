@@ -368,22 +368,33 @@ public class CombatTests
         Assert.Equal(new[] { 3, 1, 2 }, boxes.Select(b => Spawned("Token").Count(c => c.transform.position == b.transform.position)));
     }
 
-    [Fact]
-    public void ABreakableSwapsInPiecesThatFlyApartSinkAndGoWithIt()
+    // Punches the level's crate of that name from the path beside it; its pieces, thrown out.
+    static Transform[] Punch(string name, float x)
     {
-        Shatterer crate = null;
-        Begin(() => crate = Level.Crate(new Vector3(-3, 0.5f, 3), false));
-        crate.GetComponent<Health>().TakeDamage(1, new Vector3(-3, 0.5f, 3.5f), Vector3.back, 10, 1);
+        Game.Player.transform.position = new Vector3(x, 0, -24.9f);
+        Game.Player.transform.rotation = Quaternion.LookRotation(Vector3.back);
         Host.Step();
+        Game.Press(Interact);
+        var crate = GameObject.Find(name);
         Assert.False(crate.GetComponent<Renderer>().enabled);
         Assert.False(crate.GetComponent<Collider>().enabled);
         var pieces = GameObject.Find("Broken Crate(Clone)").GetComponentsInChildren<Rigidbody>().Select(r => r.transform).ToArray();
-        Assert.All(pieces, p => Assert.True(p.GetComponent<Rigidbody>().linearVelocity.z < -1));
-        Host.Step(300);
-        Assert.InRange(pieces[0].position.y, 0.1f, 0.2f);
-        Host.Step(300);
+        Host.Step(90);
+        Assert.All(pieces, p => Assert.True(p.GetComponent<Rigidbody>().IsSleeping()));
+        Assert.All(pieces, p => Assert.InRange(Vector3.Distance(p.position, crate.transform.position), 1.5f, 6f));
+        Assert.All(pieces, p => Assert.InRange(p.position.y, 0.1f, 0.2f));
+        return pieces;
+    }
+
+    [Fact]
+    public void ABreakableSwapsInPiecesThatFlyApartSinkAndGoWithIt()
+    {
+        Begin();
+        var crate = GameObject.Find("Crate");
+        var pieces = Punch("Crate", 44.6f);
+        Host.Step(360);
         Assert.True(pieces[0].position.y < 0);
-        Host.Step(60);
+        Host.Step(240);
         Assert.True(crate == null);
         Assert.All(pieces, p => Assert.True(p == null));
     }
@@ -391,21 +402,13 @@ public class CombatTests
     [Fact]
     public void AnExplosiveBreakableSpawnsAnExplosionThatHurtsHealthAround()
     {
-        Shatterer crate = null;
-        Health near = null, far = null;
-        Begin(() =>
-        {
-            Pool(Level.Make("Explosion", Level.Prefabs.transform));
-            crate = Level.Crate(new Vector3(-3, 0.5f, 3), true);
-            near = Level.Dummy(new Vector3(-5, 0.5f, 3));
-            far = Level.Dummy(new Vector3(-8, 0.5f, 3));
-        });
-        crate.GetComponent<Health>().TakeDamage(1, new Vector3(-3, 0.5f, 3.5f), Vector3.back, 10, 1);
+        Health far = null;
+        Begin(() => far = Level.Dummy(new Vector3(20.5f, 0.5f, -26.4f)));
+        Punch("Explosive Crate", 23.7f);
         var explosion = Assert.Single(Spawned("Explosion"));
-        Assert.Equal(new Vector3(-3, 0.5f, 3), explosion.transform.position);
-        Assert.Equal(8, near.CurrentHealth);
+        Assert.Equal(new Vector3(23.7f, 0.5f, -26.4f), explosion.transform.position);
+        Assert.Equal(4, Game.Player.Health.CurrentHealth);
         Assert.Equal(10, far.CurrentHealth);
-        Assert.Equal(6, Game.Player.Health.CurrentHealth);
     }
 
     #endregion

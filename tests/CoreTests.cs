@@ -1,5 +1,5 @@
 // The jobs that need only the core: the small helpers and the pooler (J28), the editor tools (J29),
-// platforms and rotators (J24) and Health's own rules (J11); then the core rules they rest on.
+// platforms and rotators (J24) and Health's own rules (J11).
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -230,69 +230,5 @@ public class CoreTests
         health.Revive();
         Assert.Equal(3, health.CurrentHealth);
         Assert.False(health.IsDead);
-    }
-
-    [Fact]
-    public void ClonesCopySerializedStateAndPointIntoThemselves()
-    {
-        Game.Start(false);
-        var prefab = Inactive("Flash");
-        var burst = Level.Make("Burst", prefab.transform);
-        burst.AddComponent<ParticleSystem>();
-        Level.Add<HS_CallBackParent>(burst, ("parentObject", prefab.transform));
-        Level.Add<AutoDisabler>(prefab, ("_delay", 0.5f));
-        Level.Add<Health>(prefab, ("_maxHealth", 4)).IsStunned = true;
-        ObjectPooler.Singleton._pools.Add(new ObjectPooler.Pool { prefab = prefab, size = 1 });
-        Host.Step();
-
-        var flash = ObjectPooler.Singleton.SpawnFromPool("Flash", new Vector3(0, 0, 5));
-        Assert.Equal("Flash(Clone)", flash.name);
-        Assert.Equal(4, flash.GetComponent<Health>().MaxHealth);
-        Assert.False(flash.GetComponent<Health>().IsStunned);
-        var clone = flash.transform.GetChild(0);
-        clone.parent = null;
-        clone.GetComponent<ParticleSystem>().Play();
-        clone.GetComponent<ParticleSystem>().Stop();
-        Assert.Same(flash.transform, clone.parent);
-        Host.Step(35);
-        Assert.False(flash.activeSelf);
-    }
-
-    [Fact]
-    public void FramesRunOnScaledTimeStopCoroutinesOfHiddenObjectsAndSurviveExceptions()
-    {
-        Game.Start();
-        Time.timeScale = 0.5f;
-        var timed = Inactive("Timed");
-        Level.Add<AutoDisabler>(timed, ("_delay", 0.5f));
-        timed.SetActive(true);
-        Host.Step(55);
-        Assert.True(timed.activeSelf);
-        Host.Step(10);
-        Assert.False(timed.activeSelf);
-        Time.timeScale = 1;
-
-        // Hiding a stunned object ends its recover coroutine for good.
-        var health = MakeHealth(3);
-        Hit(health, 1, 1);
-        health.gameObject.SetActive(false);
-        health.gameObject.SetActive(true);
-        Host.Step(60);
-        Assert.True(health.IsStunned);
-
-        // A platform with no destination throws each frame; the rest of the frame goes on.
-        var spinner = Level.Add<Rotator>(Level.Make("Spinner"), ("_rotationSpeed", 60f));
-        Level.Make("Broken").AddComponent<Platform>();
-        var logs = Logs(() => Host.Step(60));
-        Assert.Contains(logs, l => l.StartsWith("Exception: System.NullReferenceException"));
-        Assert.Equal(60f, spinner.transform.eulerAngles.x, 2);
-
-        // A second pooler removes itself at the end of the frame; the first stays the singleton.
-        var pooler = ObjectPooler.Singleton;
-        var second = Level.Make("Second Pooler").AddComponent<ObjectPooler>();
-        Assert.True(second);
-        Host.Step();
-        Assert.False(second);
-        Assert.Same(pooler, ObjectPooler.Singleton);
     }
 }

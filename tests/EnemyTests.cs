@@ -48,6 +48,9 @@ public class EnemyTests
         Assert.True(enemy.GetComponent<Animator>().GetBool("Has Target"));
         Host.Step();
         Assert.True(Vector3.Angle(enemy.transform.forward, Vector3.ProjectOnPlane(P - enemy.transform.position, Vector3.up)) < 1);
+        // The player hops as it comes: it keeps to the ground.
+        Assert.True(Until(() => { if (Game.Player.Movement.IsGrounded) Game.Press("<Keyboard>/space"); return Vector3.Distance(enemy.transform.position, P) < 3; }));
+        Assert.Equal(0f, enemy.transform.position.y, 3);
         Assert.True(Until(() => Game.Player.Health.CurrentHealth < 6));
         Assert.Equal(4, Game.Player.Health.CurrentHealth);
         Assert.InRange(Vector3.Distance(enemy.transform.position, P), 1f, 2.2f);

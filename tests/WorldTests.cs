@@ -223,11 +223,11 @@ public class WorldTests
     public void WaypointsFireOnEnterAndExitTheEndShowsOnceObjectivesAreMetAndStopsThePlayer()
     {
         Game.Start();
-        var waypoint = Level.Trigger<Waypoint>("Waypoint", new Vector3(0, 0, 3), ("_triggers", (LayerMask)LayerMask.GetMask("Player"))).GetComponent<Activator>();
+        var waypoint = Level.Trigger<Waypoint>("Waypoint", new Vector3(0, 0, -3), ("_triggers", (LayerMask)LayerMask.GetMask("Player"))).GetComponent<Activator>();
         var log = new List<string>();
         waypoint.OnActivate += () => log.Add("enter");
         waypoint.OnDeactivate += () => log.Add("exit");
-        Walk(W, () => Z > 6);
+        Walk(S, () => Z < -6);
         Assert.Equal(new[] { "enter", "exit" }, log);
         Assert.Null(GameObject.Find("End"));
         GameManager.Singleton.TicketsCollected = 3;
@@ -237,9 +237,9 @@ public class WorldTests
         Assert.Equal("Objective: Get to the train", ui.ObjectiveTickets.text);
         Assert.False(ui.ObjectiveEnemies.gameObject.activeSelf);
         Assert.False(ui.ObjectiveDroids.gameObject.activeSelf);
-        var end = GameObject.Find("End");
-        end.transform.position = P.transform.position + Vector3.forward * 4;
-        Walk(W, () => !P.Movement.CanMove);
+        var end = GameObject.Find("End").transform.position;
+        Walk(S, () => !P.Movement.CanMove);
+        Assert.InRange(Z, end.z - 3, end.z + 3);
     }
 
     #endregion

@@ -1,5 +1,6 @@
-// Stand-in for Unity's AI Navigation package (UnityEngine.AI): the whole world is walkable, so a
-// sampled point is the point itself and an agent walks straight to its destination.
+// Stand-in for Unity's AI Navigation package (UnityEngine.AI): the navigation mesh is the top of the
+// static ground (enabled colliders without a Rigidbody, not triggers); a sampled point drops onto the
+// ground below it, and an agent walks straight to its destination, dropped onto the ground likewise.
 namespace UnityEngine.AI
 {
     public struct NavMeshHit
@@ -11,11 +12,27 @@ namespace UnityEngine.AI
     {
         public const int AllAreas = -1;
 
+        const float Lift = 0.01f;   // the ray starts this far above the point, so that a point on the ground finds it
+
         static readonly string[] _areas = { "Walkable", "Not Walkable", "Jump" };
 
+        // The ground straight below the point within maxDistance; false where there is none.
         public static bool SamplePosition(Vector3 sourcePosition, out NavMeshHit hit, float maxDistance, int areaMask)
         {
-            hit = new NavMeshHit { position = sourcePosition };
+            hit = default;
+            Vector3 from = sourcePosition + Vector3.up * Lift;
+            float best = float.PositiveInfinity;
+            Collider ground = null;
+            foreach (var c in Engine.Components<Collider>())
+            {
+                if (!c.enabled || c.isTrigger || c.Body != null) continue;
+                float t = c.Shape.Sweep(from, Vector3.down, maxDistance + Lift, 0f);
+                if (t >= 0f && t < best) { best = t; ground = c; }
+            }
+            if (ground == null) return false;
+            // The surface point nearest a spot just above where the ray met it: exactly on the ground.
+            ground.Shape.Surface(from + Vector3.down * (best - Lift / 2), Vector3.down, out Vector3 point, out _);
+            hit.position = point;
             return true;
         }
 
@@ -24,6 +41,8 @@ namespace UnityEngine.AI
 
     public class NavMeshAgent : Behaviour
     {
+        const float Height = 2f;    // Unity's default agent height
+
         float _speed = 3.5f;
         float _angularSpeed = 120f;
         int _avoidancePriority = 50;
@@ -43,6 +62,7 @@ namespace UnityEngine.AI
 
         public Vector3 nextPosition => transform.position;
 
+        // The target is dropped onto the ground within the agent's height; one with none below is refused.
         public bool SetDestination(Vector3 target)
         {
             if (!isActiveAndEnabled)
@@ -50,7 +70,8 @@ namespace UnityEngine.AI
                 Debug.LogError("\"SetDestination\" can only be called on an active agent that has been placed on a NavMesh.");
                 return false;
             }
-            _destination = target;
+            if (!NavMesh.SamplePosition(target, out NavMeshHit hit, Height, NavMesh.AllAreas)) return false;
+            _destination = hit.position;
             _hasPath = true;
             return true;
         }
