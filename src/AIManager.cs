@@ -259,6 +259,9 @@ public class AIManager : MonoBehaviour
     /// </summary>
     private void QueueEnemiesToAttack()
     {
+        // Enemies no longer active (disabled, destroyed or beyond 35 units) leave the queue.
+        _attackQueue.RemoveAll(x => !_activeEnemies.Contains(x));
+
         foreach (Enemy x in _activeEnemies)
         {
             if (x.AINav.CanChase)

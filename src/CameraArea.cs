@@ -29,8 +29,8 @@ public class CameraArea : MonoBehaviour
 
     private void OnTriggerExit(Collider other)
     {
-        // Safety check - make sure we have all our references
-        if (_playerCam == null || _camera == null || _trackingTarget == null)
+        // Only the player leaving hands on the angle; and make sure we have all our references
+        if (!other.gameObject.name.Equals("Player") || _playerCam == null || _camera == null || _trackingTarget == null)
         {
             return;
         }

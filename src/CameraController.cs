@@ -106,7 +106,7 @@ public class CameraController : MonoBehaviour
         Vector3 camPosition = _pivot.position + (_dollyDirection * _adjustedDollyDistance) + (camRight * _horizontalAdjustment);
         if (_target != null)
         {
-            _pivot.position = Vector3.Lerp(_pivot.position, _target.position + _pivotOffset + (camRight * _horizontalAdjustment), _followSpeed * Time.deltaTime);
+            _pivot.position = Vector3.Lerp(_pivot.position, _target.position + _pivotOffset + (camRight * _horizontalAdjustment) + _shakeOffset, _followSpeed * Time.deltaTime);
         }
     }
 

@@ -114,9 +114,10 @@ public class Director : MonoBehaviour
     public void SkipCurrentCutscene()
     {
         CinemachineBlenderSettings originalBlendAsset = _brain.CustomBlends;
+        CinemachineBlendDefinition originalBlend = _brain.DefaultBlend;
         _brain.CustomBlends = null;
         _brain.DefaultBlend = new CinemachineBlendDefinition(CinemachineBlendDefinition.Styles.Cut, 0);
-        StartCoroutine(RestoreBlends(_brain, originalBlendAsset));
+        StartCoroutine(RestoreBlends(_brain, originalBlendAsset, originalBlend));
 
         if (_brain && _dir.playableAsset && _canSkip && _dir.state == PlayState.Playing)
         {
@@ -138,10 +139,11 @@ public class Director : MonoBehaviour
         GameManager.Singleton.Player.Enable();
     }
 
-    IEnumerator RestoreBlends(CinemachineBrain brain, CinemachineBlenderSettings originalBlendAsset)
+    IEnumerator RestoreBlends(CinemachineBrain brain, CinemachineBlenderSettings originalBlendAsset, CinemachineBlendDefinition originalBlend)
     {
         yield return null; // Wait a frame
         _brain.CustomBlends = originalBlendAsset;
+        _brain.DefaultBlend = originalBlend;
     }
 
     #endregion

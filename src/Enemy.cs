@@ -268,7 +268,7 @@ public class Enemy : MonoBehaviour
             {
                 if (weapon.IsAutomatic && !weapon.CanChargeShot)
                 {
-                    for (int i = 0; i < 10; i++)
+                    for (int i = 0; i < 10 && !_health.IsStunned && !_health.IsDead; i++)
                     {
                         weapon.FireHold();
                         _animator.SetTrigger("Attack");

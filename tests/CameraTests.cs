@@ -67,11 +67,24 @@ public class CameraTests
         Assert.Equal(0f, Find<CinemachineCameraOffset>("Player Camera").Offset.x, 2);
         Assert.Equal(At.x + 1, pivot.position.x, 3);
         Assert.InRange(At.z - pivot.position.z, 0, 1);
+        Vector3 rest = pivot.position - At;
+        GameManager.Singleton.Cam.Shake(1, 2, 1);
+        Host.Step(60);
+        Assert.True(pivot.position.z - At.z - rest.z > 1);
 
         WalkUntil("<Keyboard>/s", () => Live == "Clear Shot");
         WalkUntil("<Keyboard>/s", () => Live == "Player Camera");
         float heading = Mathf.Repeat(90 - Game.Player.transform.eulerAngles.y, 360);
         Assert.InRange(Mathf.DeltaAngle(heading, orbit.HorizontalAxis.Value), -5, 5);
+        // Another body leaving the area keeps the angle.
+        orbit.HorizontalAxis.Value = 0;
+        var ball = Level.Make("Ball", null, new Vector3(0, 1, -20));
+        ball.AddComponent<SphereCollider>();
+        ball.AddComponent<Rigidbody>().isKinematic = true;
+        Host.Step();
+        ball.transform.position += new Vector3(0, 0, -10);
+        Host.Step();
+        Assert.Equal(0f, orbit.HorizontalAxis.Value);
     }
 
     [Fact]
@@ -128,10 +141,13 @@ public class CameraTests
         Game.Start();
         int stops = 0;
         Dir.stopped += d => stops++;
+        var brain = Camera.main.GetComponent<CinemachineBrain>();
+        var blend = brain.DefaultBlend = new CinemachineBlendDefinition(CinemachineBlendDefinition.Styles.EaseInOut, 2);
         Game.Press("<Keyboard>/space", 10);
         Assert.True(At.y > 0.3f);
         Assert.False(UIManager.Singleton.Respawn.activeSelf);
         Host.Step(60);
+        Assert.Equal(blend, brain.DefaultBlend);
 
         var cutscene = Director.Singleton.Cutscenes[0];
         Director.Singleton.PlayCutscene(cutscene);

@@ -170,6 +170,11 @@ public class EnemyTests
 
         // Idle enemies leave the queue once the target moves their ring point away; attackers stay.
         Assert.True(Until(() => Queue.Count == 3 && enemies.Any(e => e.IsAttacking)));
+        // A queued enemy that is disabled leaves the queue.
+        var idle = Queue.First(e => !e.IsAttacking);
+        idle.gameObject.SetActive(false);
+        Host.Step();
+        Assert.DoesNotContain(idle, Queue);
         Game.Player.transform.position += new Vector3(0, 0, -5);
         Assert.True(Until(() => Queue.Count == 1 && Queue[0].IsAttacking, 300));
     }
@@ -221,5 +226,20 @@ public class EnemyTests
             Assert.Equal(ammo, weapon.CurrentAmmo);
             Assert.True(Game.Player.Health.CurrentHealth < 6);
         }
+    }
+
+    [Fact]
+    public void AnAutomaticShooterStopsItsBurstWhenKilled()
+    {
+        Game.Start();
+        var prefab = Level.Enemy("Shooter", ObjectPooler.Singleton._pools.Find(p => p.tag == "Enemy Bolt").prefab);
+        Host.Set(prefab.GetComponent<Weapon>(), "_isAutomatic", true);
+        var enemy = Place(prefab, 0, 6);
+        var weapon = enemy.GetComponent<Weapon>();
+        Assert.True(Until(() => weapon.CurrentAmmo < 20, 900));
+        enemy.Health.TakeDamage(3, enemy.transform.position, Vector3.back, 1, 1);
+        int ammo = weapon.CurrentAmmo;
+        Host.Step(120);
+        Assert.Equal(ammo, weapon.CurrentAmmo);
     }
 }

@@ -38,7 +38,7 @@ namespace Unity.Cinemachine
 
     public struct CinemachineBlendDefinition
     {
-        public enum Styles { Cut }
+        public enum Styles { Cut, EaseInOut }
 
         public Styles Style;
         public float Time;
