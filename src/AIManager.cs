@@ -134,20 +134,23 @@ public class AIManager : MonoBehaviour
             }
         }
 
-        // Example: 4 enemies with targets give a 90 degree step, and the enemy at active index 2
-        // is sent to angle 180 on radius _radii[2] = 4. With no targets the float division gives
-        // infinity, but then no enemy passes the check below.
+        // Example: 4 enemies with targets give a 90 degree step, and the third of them, at active
+        // index 2, is sent to angle 180 on radius _radii[2] = 4. With no targets the float division
+        // gives infinity, but then no enemy passes the check below.
         float angleStep = 360f / aiWithTargetCount;
+        int targetIndex = -1;
 
         for (int i = 0; i < _activeEnemies.Count; i++)
         {
+            if (_activeEnemies[i].AIRecon.Target) targetIndex++;
+
             // Only idle chasers get a new point. An enemy that is already attacking or already has
             // a destination keeps its current move.
             if (_activeEnemies[i].AIRecon.Target && _activeEnemies[i].AINav.CanChase && !_activeEnemies[i].IsAttacking && !_activeEnemies[i].AINav.HasDestination && !_activeEnemies[i].Health.IsDead)
             {
-                // The angle uses the enemy's index in the full active list, not its position among
-                // the enemies that have a target.
-                float chaseAngle = i * angleStep;
+                // The angle uses the enemy's position among the enemies that have a target, so the
+                // angles stay within one turn.
+                float chaseAngle = targetIndex * angleStep;
                 float chaseRadius = _radii[i % _radii.Count];
                 Vector3 chasePoint = GetPositionAroundTarget(_activeEnemies[i].AIRecon.Target, chaseAngle, chaseRadius);
                 _activeEnemies[i].AINav.ChasePoint = chasePoint;

@@ -101,7 +101,7 @@ public class CameraController : MonoBehaviour
         _adjustedDollyDistance = _defaultDollyDistance - _collisionAdjustment - _zoomInAmount;
         _adjustedDollyDistance = Mathf.Clamp(_adjustedDollyDistance, _minZoom, _maxZoom);
         _dollyDirection = -_pivot.forward;
-        Vector3 camRight = Vector3.Cross(target.up, target.forward);
+        Vector3 camRight = target ? Vector3.Cross(target.up, target.forward) : Vector3.zero;
         // Positions camera based on Horizontal Adjustment value
         Vector3 camPosition = _pivot.position + (_dollyDirection * _adjustedDollyDistance) + (camRight * _horizontalAdjustment);
         if (_target != null)
@@ -140,11 +140,11 @@ public class CameraController : MonoBehaviour
 
     public void ZoomIn(float amount)
     {
-        // Lower the Orbit's height and center radius
+        // Lower the Orbit's height and center radius by amount from their zoomed-out values
         TryGetComponent<CinemachineOrbitalFollow>(out CinemachineOrbitalFollow orbits);
-        orbits.Orbits.Top.Height = Mathf.Lerp(orbits.Orbits.Top.Height, 1.5f, 8f * Time.deltaTime);
-        orbits.Orbits.Center.Radius = Mathf.Lerp(orbits.Orbits.Center.Radius, 1.5f, 8f * Time.deltaTime);
-        orbits.Orbits.Bottom.Height = Mathf.Lerp(orbits.Orbits.Bottom.Height, -1.5f, 8f * Time.deltaTime);
+        orbits.Orbits.Top.Height = Mathf.Lerp(orbits.Orbits.Top.Height, 3.5f - amount, 8f * Time.deltaTime);
+        orbits.Orbits.Center.Radius = Mathf.Lerp(orbits.Orbits.Center.Radius, 3.5f - amount, 8f * Time.deltaTime);
+        orbits.Orbits.Bottom.Height = Mathf.Lerp(orbits.Orbits.Bottom.Height, amount - 3.5f, 8f * Time.deltaTime);
 
         // Camera offset to the middle
         TryGetComponent<CinemachineCameraOffset>(out CinemachineCameraOffset offset);
