@@ -203,6 +203,7 @@ public class GameManager : MonoBehaviour
 
     public void RestartGame(PlayableDirector dir)
     {
+        Time.timeScale = 1.0f;
         SceneManager.LoadScene(SceneManager.GetActiveScene().name);
     }
 

@@ -399,6 +399,7 @@ public class Player : MonoBehaviour
     //Life
     private void Die(int damage, Vector3 point, Vector3 direction, float power)
     {
+        _aimer.CancelAim();
         _aimer.CanAim = false;
 
         _movement.CanMove = false;
