@@ -14,7 +14,7 @@ public class BlobShadow : MonoBehaviour
     //Get shadow initial size.
     public void Start()
     {
-        _initialScale = _shadow.transform.localScale;
+        _initialScale = _shadow.TryGetComponent(out DecalProjector _decal) ? _decal.size : _shadow.transform.localScale;
     }
 
     //Resize and move shadow depending on parent distance from the ground.

@@ -45,7 +45,7 @@ public class LayerManager : MonoBehaviour
     private static bool IsLayerExists(string layerName)
     {
         // Check if the layer already exists
-        for (int i = 0; i < 31; i++)
+        for (int i = 0; i < 32; i++)
         {
             if (LayerMask.LayerToName(i) == layerName)
                 return true;

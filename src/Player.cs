@@ -320,6 +320,7 @@ public class Player : MonoBehaviour
     //Core
     public void AddInteractingState()
     {
+        _isInteracting = _frontChecker.IsInteracting;
         _interactingStates.AddLast(_isInteracting);
         if (_interactingStates.Count > 2)
         {

@@ -215,7 +215,7 @@ public class PlayerPhysics : MonoBehaviour
                 for (int i = 0; i < hitLength; i++)
                 {
                     Collider collider = hits[i];
-                    if (collider != _ground)
+                    if (collider.gameObject != _ground)
                     {
                         Vector3 _penetrationDirection;
                         float _penetrationDistance;

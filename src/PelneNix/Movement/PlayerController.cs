@@ -162,7 +162,7 @@ namespace PelneNix.Movement
 
             if (_lookDirection != Vector3.zero)
             {
-                RotateTowards(_lookDirection, -_gravityDirection, 12f, false);
+                RotateTowards(_lookDirection, -_gravityDirection, _rotationSpeed * _rotationSpeedMultiplier, false);
             }
 
             if (_canFall)
@@ -329,7 +329,7 @@ namespace PelneNix.Movement
                     {
                         if (_moveSpeed < _adjustedMaxSpeed)
                         {
-                            _moveSpeed += 15f * Time.deltaTime;
+                            _moveSpeed += _acceleration * Time.deltaTime;
                             if (_moveSpeed >= _adjustedMaxSpeed)
                             {
                                 _moveSpeed = _adjustedMaxSpeed;
