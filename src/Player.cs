@@ -320,6 +320,7 @@ public class Player : MonoBehaviour
     //Core
     public void AddInteractingState()
     {
+        _isInteracting = _frontChecker.IsInteracting;
         _interactingStates.AddLast(_isInteracting);
         if (_interactingStates.Count > 2)
         {
@@ -399,6 +400,7 @@ public class Player : MonoBehaviour
     //Life
     private void Die(int damage, Vector3 point, Vector3 direction, float power)
     {
+        _aimer.CancelAim();
         _aimer.CanAim = false;
 
         _movement.CanMove = false;
