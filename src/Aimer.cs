@@ -124,15 +124,15 @@ public class Aimer : MonoBehaviour
     }
 
     /// <summary>
-    /// Only the player's object resets camera and reticle state, and only once, because _isAiming
-    /// being false makes repeat calls do nothing. For any other object the call changes nothing,
-    /// including the aim constraint weight.
+    /// Turns the aim constraint weight off and ends aiming; only the player's object also resets
+    /// camera and reticle state. It works only once, because _isAiming being false makes repeat
+    /// calls do nothing.
     /// </summary>
     public void CancelAim()
     {
-        if (GameManager.Singleton.Player.gameObject == gameObject)
+        if (_isAiming)
         {
-            if (_isAiming)
+            if (GameManager.Singleton.Player.gameObject == gameObject)
             {
                 GameManager.Singleton.Cam.IsZoomingIn = false;
                 GameManager.Singleton.Cam.FollowSpeed = 4.5f;
@@ -148,17 +148,17 @@ public class Aimer : MonoBehaviour
                 }
 
                 UIManager.Singleton.Reticle.SetActive(false);
-
-                if (_aimConstraint)
-                {
-                    if (_aimConstraint.weight != 0)
-                    {
-                        SetAimConstraintWeight(0);
-                    }
-                }
-
-                _isAiming = false;
             }
+
+            if (_aimConstraint)
+            {
+                if (_aimConstraint.weight != 0)
+                {
+                    SetAimConstraintWeight(0);
+                }
+            }
+
+            _isAiming = false;
         }
     }
 
@@ -168,9 +168,9 @@ public class Aimer : MonoBehaviour
     /// </summary>
     private void CancelAim(int health, Vector3 direction, float power, float recoverTime)
     {
-        if (GameManager.Singleton.Player.gameObject == gameObject)
+        if (_isAiming)
         {
-            if (_isAiming)
+            if (GameManager.Singleton.Player.gameObject == gameObject)
             {
                 GameManager.Singleton.Cam.IsZoomingIn = false;
                 GameManager.Singleton.Cam.FollowSpeed = 4.5f;
@@ -186,17 +186,17 @@ public class Aimer : MonoBehaviour
                 }
 
                 UIManager.Singleton.Reticle.SetActive(false);
-
-                if (_aimConstraint)
-                {
-                    if (_aimConstraint.weight != 0)
-                    {
-                        SetAimConstraintWeight(0);
-                    }
-                }
-
-                _isAiming = false;
             }
+
+            if (_aimConstraint)
+            {
+                if (_aimConstraint.weight != 0)
+                {
+                    SetAimConstraintWeight(0);
+                }
+            }
+
+            _isAiming = false;
         }
     }
 

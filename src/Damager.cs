@@ -31,7 +31,8 @@ public class Damager : MonoBehaviour
             }
 
             Vector3 knockback = direction.normalized + Vector3.up * 2f;
-            if (Vector3.Dot(knockback, Vector3.up) > 0.7f)
+            // Straight above or inside the damager there is no direction away from it.
+            if (direction == Vector3.zero)
             {
                 knockback = -other.transform.forward.normalized + Vector3.up * 2f;
             }

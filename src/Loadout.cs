@@ -326,7 +326,7 @@ public class Loadout : MonoBehaviour
         //Move the attachment point
         _holdingPoint.gameObject.transform.position = _hand.TransformPoint(_selectedPickup.HoldOffset);
 
-        if ((GetComponent<Aimer>() && GetComponent<Aimer>().IsAiming || _selectedPickup.HasShot || _selectedPickup.IsReleasingShot || _selectedPickup.IsChargingShot) && !_selectedPickup.IsMeleeing)
+        if (GetComponent<Aimer>() && (GetComponent<Aimer>().IsAiming || _selectedPickup.HasShot || _selectedPickup.IsReleasingShot || _selectedPickup.IsChargingShot) && !_selectedPickup.IsMeleeing)
         {
             Vector3 lookForward = (GetComponent<Aimer>().Target.position - _holdingPoint.transform.position).normalized;
             _holdingPoint.transform.rotation = Quaternion.LookRotation(lookForward, Vector3.up);

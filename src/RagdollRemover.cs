@@ -46,13 +46,7 @@ public class RagdollRemover : MonoBehaviour
                 DestroyImmediate(cc);
             }
 
-            // Delete all the rigidbodies on the ragdoll.
-            foreach (Rigidbody rb in _rigidBodies)
-            {
-                DestroyImmediate(rb);
-            }
-
-            // Loop over each rigidbody a second time and set their interpolation to none and their collision detection modes to discrete.
+            // Set each rigidbody's interpolation to none and its collision detection mode to discrete before it is deleted.
             foreach (Rigidbody rb in _rigidBodies)
             {
                 rb.interpolation = RigidbodyInterpolation.None;
@@ -60,6 +54,12 @@ public class RagdollRemover : MonoBehaviour
             foreach (Rigidbody rb in _rigidBodies)
             {
                 rb.collisionDetectionMode = CollisionDetectionMode.Discrete;
+            }
+
+            // Delete all the rigidbodies on the ragdoll.
+            foreach (Rigidbody rb in _rigidBodies)
+            {
+                DestroyImmediate(rb);
             }
         }
     }

@@ -208,7 +208,7 @@ public class Weapon : MonoBehaviour
         if (_contactPoints.Count == 0)
         {
 
-            for (int i = 0; i < _contactPoints.Count; i++)
+            for (int i = 0; i < _contactPoints.Capacity; i++)
             {
                 _contactPoints.Add(gameObject.AddComponent(typeof(Interactor)) as Interactor);
             }

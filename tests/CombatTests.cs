@@ -86,6 +86,20 @@ public class CombatTests
         Assert.False(aimer.IsAiming);
     }
 
+    [Fact]
+    public void AnEnemyAimsAtThePlayerUntilAHitStunsIt()
+    {
+        Begin();
+        var enemy = Level.Enemy();
+        Host.Set(enemy.GetComponent<AINavigation>(), "_canPatrol", false);
+        var aimer = Object.Instantiate(enemy, new Vector3(0, 0, 5), Quaternion.LookRotation(Vector3.back)).GetComponent<Aimer>();
+        Host.Step(70);
+        Assert.True(aimer.IsAiming);
+        aimer.GetComponent<Health>().TakeDamage(1, Vector3.zero, Vector3.back, 0, 1);
+        Host.Step(2);
+        Assert.False(aimer.IsAiming);
+    }
+
     #endregion
 
     #region J5 shoot, J6 projectiles
@@ -130,6 +144,23 @@ public class CombatTests
         Assert.InRange(Speed(Assert.Single(Spawned("Bolt"))), 7.9f, 8.3f);
         Assert.Equal(2, gun.CurrentAmmo);
         Assert.Equal(5f, gun.CurrentPower);
+    }
+
+    [Fact]
+    public void ALoadoutWithoutAnAimerHoldsAGunThatHasShotAlongTheHand()
+    {
+        Weapon gun = null;
+        Begin(() => gun = Level.Gun("Blaster", new Vector3(3, 1, 0), 3));
+        var carrier = Level.Make("Carrier");
+        var hand = Level.Make("Hand", carrier.transform, Vector3.up).transform;
+        var loadout = Level.Add<Loadout>(carrier, ("_hand", hand), ("_holdingPoint", Level.Make("Hold", hand).transform));
+        carrier.AddComponent<Health>();
+        loadout.AwakeMe();
+        loadout.StartMe();
+        loadout.PickUp(gun.GetComponent<Collider>());
+        gun.FirePress();
+        loadout.LateUpdateMe();
+        Assert.True(gun.transform.rotation == hand.rotation);
     }
 
     [Fact]
@@ -185,6 +216,16 @@ public class CombatTests
         Assert.Equal(6, Game.Player.Health.CurrentHealth);
         var impact = Assert.Single(Spawned("Impact"));
         Assert.Equal(1f, impact.transform.position.z);
+    }
+
+    [Fact]
+    public void AHeldGunWithoutContactPointsSwingsFromItself()
+    {
+        Health target = null;
+        Begin(() => { Gun(3); target = Level.Dummy(new Vector3(0, 1, 1.5f)); });
+        Game.Press(Interact);
+        Host.Step(30);
+        Assert.Equal(8, target.CurrentHealth);
     }
 
     [Fact]
@@ -301,6 +342,13 @@ public class CombatTests
         Assert.Equal(5, player.Health.CurrentHealth);
         Assert.True(player.transform.position.y > 1);
         Assert.True(player.transform.position.z < 0);
+
+        // Spikes beside the player throw it away from them, not back from where it faces.
+        Begin(() => Level.Hazard("Spikes", new Vector3(0.9f, 0.5f, 0), ("_damage", 1)));
+        Host.Step(10);
+        Assert.Equal(5, Game.Player.Health.CurrentHealth);
+        Assert.True(Game.Player.transform.position.x < -0.5f);
+        Assert.Equal(0f, Game.Player.transform.position.z, 1);
 
         Begin(() => Level.Hazard("Lava", new Vector3(0, 0.5f, 1.5f), ("_instaKill", true)));
         Hold("<Keyboard>/w", 30);
