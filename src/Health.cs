@@ -291,7 +291,7 @@ public class Health : MonoBehaviour
             // Face the direction it came from
             Vector3 dir = direction;
             dir.y = 0;
-            if (direction != Vector3.zero)
+            if (dir != Vector3.zero)
             {
                 if (_rotateOnDamage)
                 {

@@ -131,6 +131,7 @@ public class Shatterer : MonoBehaviour
         while (activeRigidbodies > 0)
         {
             yield return wait;
+            activeRigidbodies = rigidbodies.Length;
             foreach (Rigidbody rb in rigidbodies)
             {
                 if (rb.IsSleeping()) { activeRigidbodies--; }

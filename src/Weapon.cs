@@ -240,6 +240,7 @@ public class Weapon : MonoBehaviour
         _hasShot = false;
 
         _isMeleeing = false;
+        _hasDamaged = false;
 
         _comboCounter = 0;
     }
