@@ -278,8 +278,11 @@ public class CombatTests
         var player = Game.Player;
         GameManager.Singleton.AddCheckpoint(Level.Make("Checkpoint"));
         GameManager.Singleton.RespawnPoint = new Vector3(5, 0, 5);
-        Kill();
+        // Dying while aiming, as lava kills, ends the aim.
+        Hold(Aim, 20);
+        player.Health.Die(Vector3.zero, Vector3.back, 5);
         Host.Step();
+        Host.Release(Aim);
         Assert.True(player.Health.IsDead);
         Assert.True(player.Ragdoll.Enabled);
         Assert.Equal("Hips", GameManager.Singleton.Cam.Target.name);
@@ -297,6 +300,7 @@ public class CombatTests
         Assert.Same(player.transform, GameManager.Singleton.Cam.Target);
         Assert.True(UIManager.Singleton.Respawn.activeSelf);
         Assert.False(UIManager.Singleton.GameOver.activeSelf);
+        Assert.False(player.Aimer.IsAiming || GameManager.Singleton.Cam.IsZoomingIn);
     }
 
     [Fact]
