@@ -43,6 +43,7 @@ public class Collectible : MonoBehaviour
 
     private void Collect()
     {
+        _collected = false; // a pool may show it again
         gameObject.SetActive(false);
     }
 

@@ -15,6 +15,7 @@ public class Collector : MonoBehaviour
     public int CointCount
     {
         get => _coinCount;
+        set { _coinCount = value; _onCoinCollected?.Invoke(_coinCount); }
     }
 
     public System.Action<int> OnCoinCollected

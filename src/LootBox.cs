@@ -47,6 +47,9 @@ public class LootBox : MonoBehaviour
         }
     }
 
+    // Whether DropLoot would drop something now
+    public bool HasLoot => _canDropLoot && _amountRemaining > 0 && !_hasDroppedLoot;
+
     public void OnDisable()
     {
         foreach (Activator activator in _activators)

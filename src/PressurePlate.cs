@@ -97,7 +97,6 @@ public class PressurePlate : MonoBehaviour
                     if (proj.DespawnTime > 0)
                     {
                         Invoke("ExitTrigger", proj.DespawnTime);
-                        return;
                     }
                 }
 

@@ -35,9 +35,10 @@ public class Shop : MonoBehaviour
 
     private void Buy()
     {
-        if (_activator && GameManager.Singleton.Player.Collector.CointCount >= _price)
+        if (_activator && GameManager.Singleton.Player.Collector.CointCount >= _price && _lootBox.HasLoot)
         {
             _lootBox.DropLoot();
+            GameManager.Singleton.Player.Collector.CointCount -= _price;
         }
     }
 }

@@ -120,7 +120,7 @@ public class TextBubble : MonoBehaviour
         _camera.Priority = 2;
         _pressE.SetActive(false);
         _speechBubble.SetActive(true);
-        StartCoroutine(Type());
+        StartCoroutine("Type");
         _chatStarted = true;
     }
 

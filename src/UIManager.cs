@@ -162,8 +162,8 @@ public class UIManager : MonoBehaviour
     {
         if (sprite != null)
         {
-            _ammoCount.TryGetComponent<Image>(out Image ammoImage);
-            ammoImage.sprite = sprite;
+            _selectedWeaponIcon.TryGetComponent<Image>(out Image iconImage);
+            iconImage.sprite = sprite;
         }
     }
     private void ShowGameOver(int num, Vector3 point, Vector3 dir, float power)

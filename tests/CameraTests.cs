@@ -114,6 +114,7 @@ public class CameraTests
         var circle = Find<CircleEffectUI>("Circle Effect");
         Material rendered = circle.materialForRendering;
         Assert.NotSame(circle.material, rendered);
+        Assert.Same(rendered, circle.materialForRendering);
         Assert.Equal((int)CompareFunction.NotEqual, rendered.GetInt("_StencilComp"));
         Assert.Equal(0, circle.material.GetInt("_StencilComp"));
     }

@@ -77,7 +77,8 @@ public class StartTests
     }
 
     // Hearts follow health (one a frame), the coin text the Collector's count, the ammo text the
-    // selected weapon: the hands (-1), then a picked-up weapon as it fires.
+    // selected weapon: the hands (-1), then a picked-up weapon as it fires; a pickup icon shows as the
+    // selected weapon's icon.
     [Fact]
     public void J27_TheHudFollowsHealthCoinsAndAmmo()
     {
@@ -105,5 +106,9 @@ public class StartTests
 
         Game.Player.Collector.Collect("Coin", 5);
         Assert.Equal("5", HudText("Coin Count"));
+
+        var icon = new Sprite();
+        UIManager.Singleton.SetPickupIcon(icon);
+        Assert.Same(icon, GameObject.Find("Selected Weapon Icon").GetComponent<UnityEngine.UI.Image>().sprite);
     }
 }

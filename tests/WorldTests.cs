@@ -126,6 +126,11 @@ public class WorldTests
         Assert.False(coin.transform.Find("Spin").gameObject.activeSelf);
         Host.Step(120);
         Assert.False(coin.activeSelf);
+        // A pool shows it again: it counts again.
+        coin.transform.position = P.transform.position + Vector3.up;
+        coin.SetActive(true);
+        Host.Step();
+        Assert.Equal(10, P.Collector.CointCount);
     }
 
     [Fact]
@@ -194,6 +199,21 @@ public class WorldTests
         Assert.False(plate.Pressed);
         Assert.Equal(0, top.position.y, 3);
         Assert.Equal(0, gate.position.y, 3);
+    }
+
+    [Fact]
+    public void AProjectileRestingOnAPlatePressesItUntilItDespawns()
+    {
+        Game.Start();
+        var plate = Level.Plate(new Vector3(0, 0, 6), new Vector3(5, 0, 6), false, out _, out var gate);
+        Host.Set(plate, "_triggers", (LayerMask)LayerMask.GetMask("Projectile"));
+        var bolt = UnityEngine.Object.Instantiate(Level.Prefabs.transform.Find("Bolt").gameObject, new Vector3(0, 0.5f, 6), Quaternion.identity);
+        Host.Set(bolt.GetComponent<Projectile>(), "_disableOnImpact", false);
+        Host.Step(60);
+        Assert.True(plate.Pressed);
+        Assert.Equal(3, gate.position.y, 3);
+        Host.Step(120);
+        Assert.False(plate.Pressed);
     }
 
     [Fact]
@@ -273,11 +293,21 @@ public class WorldTests
     public void WalkingAwayEndsTheChatAndInteractFarAwayDoesNotChat()
     {
         Game.Start();
-        var bubble = Level.Npc(new Vector3(0, 1, 2), "Hello there.");
+        const string Line = "Hello there. Mind the lava, it is hot.";
+        var bubble = Level.Npc(new Vector3(0, 1, 2), Line);
         var speech = bubble.transform.Find("Speech").gameObject;
         Host.Step();
         Game.Press(E);
         Assert.True(speech.activeSelf);
+        // Leaving while it types and chatting again types the sentence once.
+        var npc = bubble.transform.parent;
+        npc.position = new Vector3(0, 1, 20);
+        Host.Step();
+        npc.position = new Vector3(0, 1, 2);
+        Host.Step();
+        Game.Press(E);
+        Host.Step(90);
+        Assert.Equal(Line, Said(bubble));
         Walk(S, () => Z < -3);
         Assert.False(speech.activeSelf);
         Assert.False(P.FrontChecker.IsInteracting);
@@ -302,6 +332,7 @@ public class WorldTests
         Game.Press(E);
         Host.Step(90);
         Assert.Equal("A fine choice! Come back anytime.", Said(bubble));
+        Assert.Equal("50", GameObject.Find("Coin Count").GetComponent<TextMeshProUGUI>().text);
         var dropped = GameObject.Find("Ticket");
         Assert.NotNull(dropped);
         Assert.True(Vector3.Distance(dropped.transform.position, new Vector3(-3, 1, 2)) > 1);
