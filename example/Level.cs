@@ -190,9 +190,12 @@ public static class Level
     {
         var bubble = Npc(at, sentences);
         var npc = bubble.transform.parent.gameObject;
+        npc.SetActive(false); // its shop parts in place before they wake
         var box = Add<LootBox>(Make("Loot Box", npc.transform, Vector3.left * 3), ("_activators", new Activator[0]), ("_canDropLoot", true),
             ("_loot", new List<GameObject> { Prefabs.transform.Find("Ticket").gameObject }), ("_dropAmount", 1), ("_dropPower", 5f));
-        return Add<Shop>(npc, ("_activator", npc.GetComponent<Activator>()), ("_lootBox", box), ("_txtBubble", bubble), ("_price", price));
+        var shop = Add<Shop>(npc, ("_activator", npc.GetComponent<Activator>()), ("_lootBox", box), ("_txtBubble", bubble), ("_price", price));
+        npc.SetActive(true);
+        return shop;
     }
 
     // A chest on "Interact" that drops its loot when interacted with.

@@ -100,9 +100,12 @@ public class PressurePlate : MonoBehaviour
                     }
                 }
 
-                _pressed = true;
+                if (!_pressed)
+                {
+                    _pressed = true;
 
-                if(OnPress != null) { OnPress(); }
+                    if(OnPress != null) { OnPress(); }
+                }
             }
         }
     }

@@ -17,7 +17,7 @@ public class Shop : MonoBehaviour
         }
     }
     
-    void Start()
+    void OnEnable()
     {
         if (_activator)
         {

@@ -11,7 +11,7 @@ public class TextBubble : MonoBehaviour
     [Header("Text Bubble Settings")]
     [SerializeField] private string[] _sentences;
     private int _index;
-    [SerializeField] private float _typingSpeed;
+    [SerializeField] private float _typingSpeed = .02f;
     [SerializeField] private TextMeshProUGUI _text;
     [SerializeField] private GameObject _pressE;
     [SerializeField] private GameObject _speechBubble;
@@ -94,7 +94,7 @@ public class TextBubble : MonoBehaviour
                 break;
             
             _text.text += _char;
-            yield return new WaitForSeconds(.02f);
+            yield return new WaitForSeconds(_typingSpeed);
         }
     }
 
