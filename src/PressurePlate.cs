@@ -97,13 +97,15 @@ public class PressurePlate : MonoBehaviour
                     if (proj.DespawnTime > 0)
                     {
                         Invoke("ExitTrigger", proj.DespawnTime);
-                        return;
                     }
                 }
 
-                _pressed = true;
+                if (!_pressed)
+                {
+                    _pressed = true;
 
-                if(OnPress != null) { OnPress(); }
+                    if(OnPress != null) { OnPress(); }
+                }
             }
         }
     }

@@ -17,7 +17,7 @@ public class Shop : MonoBehaviour
         }
     }
     
-    void Start()
+    void OnEnable()
     {
         if (_activator)
         {
@@ -35,9 +35,10 @@ public class Shop : MonoBehaviour
 
     private void Buy()
     {
-        if (_activator && GameManager.Singleton.Player.Collector.CointCount >= _price)
+        if (_activator && GameManager.Singleton.Player.Collector.CointCount >= _price && _lootBox.HasLoot)
         {
             _lootBox.DropLoot();
+            GameManager.Singleton.Player.Collector.CointCount -= _price;
         }
     }
 }
