@@ -31,8 +31,7 @@ public class Collector : MonoBehaviour
     {
         if (type == "Coin")
         {
-            _coinCount += amount;
-            _onCoinCollected?.Invoke(_coinCount);
+            CointCount += amount;
             GameManager.Singleton.CoinsCollected += 1;
         }
         else if (type == "Heart")

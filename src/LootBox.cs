@@ -76,7 +76,7 @@ public class LootBox : MonoBehaviour
 
     public void DropLoot()
     {
-        if(_canDropLoot && _amountRemaining > 0 && !_hasDroppedLoot)
+        if(HasLoot)
         {
             _hasDroppedLoot = true;
 
