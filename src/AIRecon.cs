@@ -39,7 +39,7 @@ public class AIRecon : MonoBehaviour
     //Keep track of the last and current detection states.
     public void AddDetectionStates()
     {
-        _detectionStates.AddLast((bool)_target);
+        _detectionStates.AddLast(_target);
 
         if (_detectionStates.Count > 2)
             _detectionStates.RemoveFirst();
@@ -100,7 +100,7 @@ public class AIRecon : MonoBehaviour
         if (_canScan)
         {
             //Collect all colliders detected within the detection radius.
-            Collider[] hitColliders = Physics.OverlapSphere(_reconOrigin.position, _detectionRadius, (int)_targetLayer);
+            Collider[] hitColliders = Physics.OverlapSphere(_reconOrigin.position, _detectionRadius, _targetLayer);
 
             //If there are no detectable targets, lose the target.
             if (hitColliders.Length == 0 && !_isAlerted)
@@ -117,7 +117,7 @@ public class AIRecon : MonoBehaviour
                 if (Vector3.Angle(_reconOrigin.forward, _direction) <= _fovAngle)
                 {
                     //Cast ray with the size of the collider
-                    if (Physics.SphereCast(_reconOrigin.position, 1.0f, _direction, out RaycastHit _hit, _detectionRadius, (int)_targetLayer))
+                    if (Physics.SphereCast(_reconOrigin.position, 1.0f, _direction, out RaycastHit _hit, _detectionRadius, _targetLayer))
                     {
                         //Check if the detected object is desirable
                         if (_hit.collider == collider)

@@ -27,7 +27,7 @@ public class PlayerPhysics : MonoBehaviour
     protected bool _isReadyToFall;
     protected Vector3 _fallVelocity;
 
-    public bool Collider { get { return (bool)_collider; } }
+    public bool Collider { get { return _collider; } }
     public CapsuleCollider Col { get { return _collider; } }
 
     [Header("Gravity Settings")]
@@ -207,7 +207,7 @@ public class PlayerPhysics : MonoBehaviour
             }
             Vector3 point_1 = _offsetY + transform.TransformDirection(transform.up * (_collider.radius + _collider.radius - _boxHeight));
             Collider[] hits = new Collider[4];
-            int hitLength = Physics.OverlapCapsuleNonAlloc(point_1, point_0, radius, hits, ~(int)_ignoreLayers, QueryTriggerInteraction.Ignore);
+            int hitLength = Physics.OverlapCapsuleNonAlloc(point_1, point_0, radius, hits, ~_ignoreLayers, QueryTriggerInteraction.Ignore);
             bool _isCollidingInternal = false;
             if (hitLength >= 1)
             {
@@ -452,7 +452,7 @@ public class PlayerPhysics : MonoBehaviour
 
         // Perform spherecast.
         RaycastHit gH;
-        if (Physics.SphereCast(point_0, _collider.radius - 0.2f, _gravityDirection, out gH, _collider.height / 4, ~(int)_ignoreLayers, QueryTriggerInteraction.Ignore))
+        if (Physics.SphereCast(point_0, _collider.radius - 0.2f, _gravityDirection, out gH, _collider.height / 4, ~_ignoreLayers, QueryTriggerInteraction.Ignore))
         {
             _isGroundedInternal = true;
 
@@ -487,7 +487,7 @@ public class PlayerPhysics : MonoBehaviour
             }
 
             Vector3 _groundCheckSpherePos = Vector3.Cross(gH.normal, _gravityDirection);
-            if (!Physics.CheckSphere(gH.point + -Vector3.Cross(gH.normal, _groundCheckSpherePos) * 0.5f, 0.05f, ~(int)_ignoreLayers, QueryTriggerInteraction.Ignore))
+            if (!Physics.CheckSphere(gH.point + -Vector3.Cross(gH.normal, _groundCheckSpherePos) * 0.5f, 0.05f, ~_ignoreLayers, QueryTriggerInteraction.Ignore))
             {
                 _isOnEdge = true;
                 _isOnSlope = false;
