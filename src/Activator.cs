@@ -181,9 +181,6 @@ public class Activator : MonoBehaviour
     {
         if (!_isActive)
         {
-            Health health;
-            TryGetComponent(out health);
-
             _onActivate?.Invoke();
 
             if (_cutscene)

@@ -24,9 +24,7 @@ public class AnimatorController : MonoBehaviour
     //Set component variables.
     public void AwakeMe()
     {
-        Animator _animatorComponent;
-        TryGetComponent(out _animatorComponent);
-        _animator = _animatorComponent;
+        TryGetComponent(out _animator);
         _player = GameManager.Singleton.Player;
     }
 

@@ -102,8 +102,6 @@ public class CameraController : MonoBehaviour
         _adjustedDollyDistance = Mathf.Clamp(_adjustedDollyDistance, _minZoom, _maxZoom);
         _dollyDirection = -_pivot.forward;
         Vector3 camRight = target ? Vector3.Cross(target.up, target.forward) : Vector3.zero;
-        // Positions camera based on Horizontal Adjustment value
-        Vector3 camPosition = _pivot.position + (_dollyDirection * _adjustedDollyDistance) + (camRight * _horizontalAdjustment);
         if (_target != null)
         {
             _pivot.position = Vector3.Lerp(_pivot.position, _target.position + _pivotOffset + (camRight * _horizontalAdjustment) + _shakeOffset, _followSpeed * Time.deltaTime);
@@ -113,7 +111,6 @@ public class CameraController : MonoBehaviour
     public void ResetFollow()
     {
         Vector3 camRight = Vector3.Cross(_target.up, _target.forward);
-        Vector3 camPosition = _pivot.position + (_dollyDirection * _adjustedDollyDistance) + (camRight * _horizontalAdjustment);
         _pivot.position = _target.position + _pivotOffset + (camRight * _horizontalAdjustment);
     }
 
@@ -128,8 +125,6 @@ public class CameraController : MonoBehaviour
             _pivotRotation.x = Mathf.Clamp(_pivotRotation.x, _minXRotation, _maxXRotation);
             Quaternion rotation = Quaternion.Euler(_pivotRotation.x, _pivotRotation.y, _pivotRotation.z);
             _pivot.localRotation = Quaternion.Lerp(_pivot.localRotation, rotation, _rotationSpeed * Time.deltaTime);
-            Vector3 camRight = Vector3.Cross(_pivot.up, _pivot.forward);
-            Vector3 camPos = _pivot.transform.position + (camRight * _horizontalAdjustment);
         }
     }
 

@@ -22,8 +22,6 @@ public class Damager : MonoBehaviour
 
         if (other.TryGetComponent<Health>(out var health) && !health.IsStunned)
         {
-            other.TryGetComponent<Player>(out var player);
-
             if (_instaKill)
             {
                 health.Die(contactPoint, direction, _force);

@@ -98,8 +98,6 @@ public class Enemy : MonoBehaviour
         _health.OnDamageTaken += TakeDamage;
         _health.OnDeath += Die;
 
-        TryGetComponent<NavMeshAgent>(out var agent);
-
         if (NavMesh.SamplePosition(transform.position, out var hit, 1f, NavMesh.AllAreas))
         {
             transform.position = hit.position;

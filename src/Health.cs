@@ -162,8 +162,6 @@ public class Health : MonoBehaviour
         _currentHealth = 0;
         _isDead = true;
 
-        TryGetComponent(out Activator activator);
-
         _onDeath?.Invoke(_currentHealth, point, direction, power);
         if (_deathSound)
         {

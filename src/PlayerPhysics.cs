@@ -198,7 +198,6 @@ public class PlayerPhysics : MonoBehaviour
             float radius = _collider.radius;
             Vector3 point_0 = transform.position;
             Vector3 _offsetY = transform.position;
-            radius = _collider.radius;
             point_0 += transform.TransformDirection(transform.up * (_collider.height - _collider.radius));
             float _boxHeight = 0.2f;
             if (!_isGrounded)
@@ -243,15 +242,14 @@ public class PlayerPhysics : MonoBehaviour
             // Falling.
             if(!_isGrounded)
             {
-                float _internalTerminalFallVelocity = _terminalFallVelocity;
                 Vector3 _internalFallVector = (_gravity + 10) * _gravityMultiplier * _mass * _gravityDirection;
-                if (_fallSpeed < _internalTerminalFallVelocity)
+                if (_fallSpeed < _terminalFallVelocity)
                 {
                     _fallSpeed += (_internalFallVector.magnitude / _mass) * Time.deltaTime;
                 }
                 else
                 {
-                    _fallSpeed = _internalTerminalFallVelocity;
+                    _fallSpeed = _terminalFallVelocity;
                 }
 
                 _fallVelocity = _fallSpeed * _internalFallVector.normalized;
@@ -364,9 +362,7 @@ public class PlayerPhysics : MonoBehaviour
     {
         if (_canSlideDown)
         {
-            float _internalTerminalSlideDownVelocity = _slideDownTerminalVelocity;
             float _g = _gravity + 10;
-            float _internalSlideDownMass = _mass;
             float _forceYWeight = Mathf.Sin(SurfaceAngle * Mathf.PI / 180);
 
             // Steep slope.
@@ -382,14 +378,14 @@ public class PlayerPhysics : MonoBehaviour
                     _slideDownDirection = Vector3.Cross(_groundNormal.normalized, Vector3.Cross(_groundNormal, -_gravityDirection)).normalized;
                 }
 
-                _slideDir = (_slideDownDirection * _g * _internalSlideDownMass) * (_forceYWeight / 2.5f);
-                if (_slideDownSpeed < _internalTerminalSlideDownVelocity)
+                _slideDir = (_slideDownDirection * _g * _mass) * (_forceYWeight / 2.5f);
+                if (_slideDownSpeed < _slideDownTerminalVelocity)
                 {
-                    _slideDownSpeed += (_slideDir.magnitude / _internalSlideDownMass) * Time.deltaTime;
+                    _slideDownSpeed += (_slideDir.magnitude / _mass) * Time.deltaTime;
                 }
                 else
                 {
-                    _slideDownSpeed = _internalTerminalSlideDownVelocity;
+                    _slideDownSpeed = _slideDownTerminalVelocity;
                 }
                 _slideDownVelocity = _slideDownSpeed * _slideDownDirection;
             }
@@ -400,10 +396,10 @@ public class PlayerPhysics : MonoBehaviour
                 if (_isGrounded && !_isStandingOnEdge)
                 {
                     _slideDownDirection = Vector3.ProjectOnPlane(_slideDownDirection, _groundNormal).normalized;
-                    Vector3 _slideDir = (_g * _internalSlideDownMass * _slideDownDirection);
+                    Vector3 _slideDir = (_g * _mass * _slideDownDirection);
                     if (_slideDownSpeed > 0)
                     {
-                        _slideDownSpeed -= (_slideDir.magnitude / _internalSlideDownMass) * Time.deltaTime;
+                        _slideDownSpeed -= (_slideDir.magnitude / _mass) * Time.deltaTime;
                     }
                     else
                     {
