@@ -87,7 +87,7 @@ public class AINavigation : MonoBehaviour
         bool _lastResult = _destinationStates.Last.Value;
 
         //Has left it's last walk point if the first state is false (doesn't have destination) and the last state is true (has one).
-        _hasLeftLastPoint = _firstResult ? false : _lastResult;
+        _hasLeftLastPoint = !_firstResult && _lastResult;
         //Has reached destination if the first state is true (has destination) and the last state is false (doesn't have one).
         _hasReachedDestination = _firstResult && !_lastResult;
     }

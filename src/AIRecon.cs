@@ -48,7 +48,7 @@ public class AIRecon : MonoBehaviour
         bool _lastResult = _detectionStates.Last.Value;
 
         //Has detect target if the first state is false (doesn't have one) and the last state is true (has one).
-        _hasDetectedTarget = _firstResult ? false : _lastResult;
+        _hasDetectedTarget = !_firstResult && _lastResult;
         //Has lost target if the first state is true (has one) and the last state is false (doesn't).
         _hasLostTarget = _firstResult && !_lastResult;
     }

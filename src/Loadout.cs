@@ -351,7 +351,7 @@ public class Loadout : MonoBehaviour
                 {
                     if (collidingWeapon.CurrentAmmo > 0)
                     {
-                        bool hasAvailableSlot = GetAvailableSlot() == -1 ? false : true;
+                        bool hasAvailableSlot = GetAvailableSlot() != -1;
                         int index = GetAvailableSlot();
 
                         if (col != null)

@@ -129,9 +129,9 @@ public class PlayerPhysics : MonoBehaviour
         }
 
         // Calculate grounding.
-        bool a = _collidedStates.First.Value;
-        bool b = _collidedStates.Last.Value;
-        _hasCollided = a == false ? b : false;
+        bool firstState = _collidedStates.First.Value;
+        bool lastState = _collidedStates.Last.Value;
+        _hasCollided = !firstState && lastState;
     }
 
     public void AddLandingState()
@@ -146,10 +146,10 @@ public class PlayerPhysics : MonoBehaviour
         }
 
         // Calculate grounding.
-        bool a = _groundedStates.First.Value;
-        bool b = _groundedStates.Last.Value;
-        _hasLanded = a == false ? b : false;
-        _hasFallen = a == true ? b == false : false;
+        bool firstState = _groundedStates.First.Value;
+        bool lastState = _groundedStates.Last.Value;
+        _hasLanded = !firstState && lastState;
+        _hasFallen = firstState && !lastState;
 
         // Add to number of landings and falls.
         if(_hasLanded)

@@ -243,22 +243,6 @@ namespace PelneNix.Movement
         {
             Vector3 _normal = normal;
             if (normal == Vector3.zero) _normal = transform.up;
-            if (input.x < 0)
-            {
-                input.x *= Mathf.Abs(-1);
-            }
-            if (input.x > 0)
-            {
-                input.x *= Mathf.Abs(1);
-            }
-            if (input.y < 0)
-            {
-                input.y *= Mathf.Abs(-1);
-            }
-            if (input.y > 0)
-            {
-                input.y *= Mathf.Abs(1);
-            }
             Vector3 forward = forwardDir;
             forward = Vector3.ProjectOnPlane(forward, _normal);
             Vector3 right = Vector3.Cross(forwardDir, _normal);
