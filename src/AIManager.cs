@@ -69,11 +69,11 @@ public class AIManager : MonoBehaviour
         // join or leave without extra bookkeeping.
         _activeEnemies = GetActiveEnemies(_enemies);
 
-        foreach (Enemy x in _activeEnemies)
+        foreach (Enemy enemy in _activeEnemies)
         {
             // Enemies are updated before chasing, queuing and patrolling, so those steps read this
             // frame's state.
-            x.LateUpdateMe();
+            enemy.LateUpdateMe();
         }
 
         ChaseSequence();
@@ -207,11 +207,11 @@ public class AIManager : MonoBehaviour
         {
             if (_activeEnemies[i] != null && _activeEnemies[i].Health.IsStunned == false && _activeEnemies[i].AINav.CanPatrol && !_activeEnemies[i].Health.IsDead)
             {
-                AINavigation aINavigation = _activeEnemies[i].AINav;
-                AIRecon aIRecon = _activeEnemies[i].AIRecon;
+                AINavigation navigation = _activeEnemies[i].AINav;
+                AIRecon recon = _activeEnemies[i].AIRecon;
 
                 // Only enemies with no destination and no target pick a patrol point.
-                if (!aINavigation.HasDestination && !aIRecon.Target)
+                if (!navigation.HasDestination && !recon.Target)
                 {
                     bool goodPath = false;
 
@@ -219,26 +219,26 @@ public class AIManager : MonoBehaviour
                     // another active enemy's walk point or within 3 units of this enemy's
                     // LastWalkPoint. If every sample fails, no move is issued and the search
                     // repeats on the next frame.
-                    for (int att = 0; !goodPath && att < 200; att++)
+                    for (int attempt = 0; !goodPath && attempt < 200; attempt++)
                     {
-                        aINavigation.SearchWalkPoint();
-                        Vector3 walkPoint = aINavigation.WalkPoint;
+                        navigation.SearchWalkPoint();
+                        Vector3 walkPoint = navigation.WalkPoint;
                         goodPath = true;
 
                         for (int k = 0; k < _activeEnemies.Count; k++)
                         {
-                            AINavigation aiNavigation = _activeEnemies[k].AINav;
+                            AINavigation otherNavigation = _activeEnemies[k].AINav;
 
                             // Enemies whose walk point equals their own position are skipped, so
                             // they do not block nearby samples.
-                            if (_activeEnemies[k] != _activeEnemies[i] && aiNavigation.WalkPoint != aiNavigation.transform.position && Vector3.Distance(walkPoint, aiNavigation.WalkPoint) <= 5f)
+                            if (_activeEnemies[k] != _activeEnemies[i] && otherNavigation.WalkPoint != otherNavigation.transform.position && Vector3.Distance(walkPoint, otherNavigation.WalkPoint) <= 5f)
                             {
                                 goodPath = false;
                                 break;
                             }
                         }
 
-                        if (Vector3.Distance(walkPoint, aINavigation.LastWalkPoint) <= 3f)
+                        if (Vector3.Distance(walkPoint, navigation.LastWalkPoint) <= 3f)
                         {
                             goodPath = false;
                         }
@@ -247,7 +247,7 @@ public class AIManager : MonoBehaviour
                     if (goodPath)
                     {
                         // Uses the last sampled WalkPoint, which is the one the loop accepted.
-                        aINavigation.MoveTo(aINavigation.WalkPoint, true, aINavigation.WaitTimeAfterDestination);
+                        navigation.MoveTo(navigation.WalkPoint, true, navigation.WaitTimeAfterDestination);
                     }
                 }
             }
@@ -265,22 +265,22 @@ public class AIManager : MonoBehaviour
         // Enemies no longer active (disabled, destroyed or beyond 35 units) leave the queue.
         _attackQueue.RemoveAll(x => !_activeEnemies.Contains(x));
 
-        foreach (Enemy x in _activeEnemies)
+        foreach (Enemy enemy in _activeEnemies)
         {
-            if (x.AINav.CanChase)
+            if (enemy.AINav.CanChase)
             {
-                if (Vector3.Distance(x.AINav.ChasePoint, x.transform.position) <= 1 && x.CanQueueToAttack && !_attackQueue.Contains(x) && !x.Health.IsDead)
+                if (Vector3.Distance(enemy.AINav.ChasePoint, enemy.transform.position) <= 1 && enemy.CanQueueToAttack && !_attackQueue.Contains(enemy) && !enemy.Health.IsDead)
                 {
-                    _attackQueue.Add(x);
+                    _attackQueue.Add(enemy);
                 }
 
                 // && binds tighter than ||, so being stunned or dead removes the enemy even in the
                 // middle of an attack, while distance alone removes only an enemy that is not
                 // attacking.
-                if ((Vector3.Distance(x.AINav.ChasePoint, x.transform.position) > 1 && !x.IsAttacking || x.Health.IsStunned || x.Health.IsDead) && _attackQueue.Contains(x))
+                if ((Vector3.Distance(enemy.AINav.ChasePoint, enemy.transform.position) > 1 && !enemy.IsAttacking || enemy.Health.IsStunned || enemy.Health.IsDead) && _attackQueue.Contains(enemy))
                 {
-                    x.IsAttacking = false;
-                    _attackQueue.Remove(x);
+                    enemy.IsAttacking = false;
+                    _attackQueue.Remove(enemy);
                 }
             }
             else
@@ -289,20 +289,20 @@ public class AIManager : MonoBehaviour
                 // drops the enemy again in the same pass.
                 float extendedAttackDistance = -1;
 
-                if (x.AIRecon.Target)
+                if (enemy.AIRecon.Target)
                 {
-                    extendedAttackDistance = Vector3.Distance(x.AIRecon.Target.position, x.transform.position);
+                    extendedAttackDistance = Vector3.Distance(enemy.AIRecon.Target.position, enemy.transform.position);
                 }
 
-                if (extendedAttackDistance <= x.AIRecon.DetectionRadius && x.CanQueueToAttack && !_attackQueue.Contains(x) && !x.Health.IsDead)
+                if (extendedAttackDistance <= enemy.AIRecon.DetectionRadius && enemy.CanQueueToAttack && !_attackQueue.Contains(enemy) && !enemy.Health.IsDead)
                 {
-                    _attackQueue.Add(x);
+                    _attackQueue.Add(enemy);
                 }
 
-                if ((extendedAttackDistance > x.AIRecon.DetectionRadius && !x.IsAttacking || x.Health.IsStunned || extendedAttackDistance == -1 || x.Health.IsDead) && _attackQueue.Contains(x))
+                if ((extendedAttackDistance > enemy.AIRecon.DetectionRadius && !enemy.IsAttacking || enemy.Health.IsStunned || extendedAttackDistance == -1 || enemy.Health.IsDead) && _attackQueue.Contains(enemy))
                 {
-                    x.IsAttacking = false;
-                    _attackQueue.Remove(x);
+                    enemy.IsAttacking = false;
+                    _attackQueue.Remove(enemy);
                 }
             }
         }

@@ -220,9 +220,9 @@ public class AnimatorController : MonoBehaviour
     private IEnumerator SetAfterWait(float clipLength, string animatorBool, bool value)
     {
         yield return new WaitUntil(delegate { return !_animator.IsInTransition(0); });
-        float _clipLenght = clipLength / _animator.speed;
+        float _waitTime = clipLength / _animator.speed;
 
-        yield return new WaitForSeconds(_clipLenght);
+        yield return new WaitForSeconds(_waitTime);
         _animator.SetBool(animatorBool, value);
     }
 

@@ -447,31 +447,31 @@ public class PlayerPhysics : MonoBehaviour
         Transform _platformInternal = null;
 
         // Perform spherecast.
-        RaycastHit gH;
-        if (Physics.SphereCast(point_0, _collider.radius - 0.2f, _gravityDirection, out gH, _collider.height / 4, ~_ignoreLayers, QueryTriggerInteraction.Ignore))
+        RaycastHit groundHit;
+        if (Physics.SphereCast(point_0, _collider.radius - 0.2f, _gravityDirection, out groundHit, _collider.height / 4, ~_ignoreLayers, QueryTriggerInteraction.Ignore))
         {
             _isGroundedInternal = true;
 
             // Get type of surface.
-            _groundTypeInternal = LayerMask.LayerToName(gH.transform.gameObject.layer);
-            _groundInternal = gH.transform.gameObject;
+            _groundTypeInternal = LayerMask.LayerToName(groundHit.transform.gameObject.layer);
+            _groundInternal = groundHit.transform.gameObject;
 
             // Surface angle calculation.
-            _surfaceAngleInternal = Vector3.Angle(-_gravityDirection, gH.normal);
+            _surfaceAngleInternal = Vector3.Angle(-_gravityDirection, groundHit.normal);
 
             // Steep slope.
             _isOnSlope = _surfaceAngleInternal > _minSlope && _surfaceAngleInternal < _maxSlope;
 
             // Ground normal.
-            _groundNormalInternal = gH.normal;
+            _groundNormalInternal = groundHit.normal;
 
             // Position character on hit point.
-            float _upYValue = gH.point.y - transform.position.y;
+            float _upYValue = groundHit.point.y - transform.position.y;
             Vector3 _vectorUpDown = new Vector3(0, _upYValue, 0);
             Vector3 _snapPos = transform.TransformPoint(_vectorUpDown);
             if (_groundTypeInternal.Equals("Platform") || _groundTypeInternal.Equals("Bounce"))
             {
-                _platformInternal = gH.transform.gameObject.transform;
+                _platformInternal = groundHit.transform.gameObject.transform;
             }
             else if (_groundTypeInternal.Equals("Enemy"))
             {
@@ -482,8 +482,8 @@ public class PlayerPhysics : MonoBehaviour
                 transform.position = Vector3.Lerp(transform.position, _snapPos, 50 * Time.deltaTime);
             }
 
-            Vector3 _groundCheckSpherePos = Vector3.Cross(gH.normal, _gravityDirection);
-            if (!Physics.CheckSphere(gH.point + -Vector3.Cross(gH.normal, _groundCheckSpherePos) * 0.5f, 0.05f, ~_ignoreLayers, QueryTriggerInteraction.Ignore))
+            Vector3 _groundCheckSpherePos = Vector3.Cross(groundHit.normal, _gravityDirection);
+            if (!Physics.CheckSphere(groundHit.point + -Vector3.Cross(groundHit.normal, _groundCheckSpherePos) * 0.5f, 0.05f, ~_ignoreLayers, QueryTriggerInteraction.Ignore))
             {
                 _isOnEdge = true;
                 _isOnSlope = false;

@@ -20,22 +20,22 @@ public class Ragdoll : MonoBehaviour
         _ragDollColliders = new List<Collider>();
         _ragDollRigidbodies = new List<Rigidbody>();
 
-        Collider[] c = _ragdoll.GetComponentsInChildren<Collider>();
-        Rigidbody[] r = _ragdoll.GetComponentsInChildren<Rigidbody>();
+        Collider[] colliders = _ragdoll.GetComponentsInChildren<Collider>();
+        Rigidbody[] rigidbodies = _ragdoll.GetComponentsInChildren<Rigidbody>();
 
-        foreach (Collider co in c)
+        foreach (Collider c in colliders)
         {
-            if (co.transform != transform)
+            if (c.transform != transform)
             {
-                _ragDollColliders.Add(co);
+                _ragDollColliders.Add(c);
             }
         }
 
-        foreach (Rigidbody ro in r)
+        foreach (Rigidbody r in rigidbodies)
         {
-            if (ro.transform != transform)
+            if (r.transform != transform)
             {
-                _ragDollRigidbodies.Add(ro);
+                _ragDollRigidbodies.Add(r);
             }
         }
 

@@ -172,10 +172,10 @@ public class TextBubble : MonoBehaviour
                         Transform cameraTransform = virtualCamera.gameObject.transform;
 
                         // Calculate the direction from this object to the camera
-                        Vector3 direction2 = transform.position - cameraTransform.position;
+                        Vector3 cameraDirection = transform.position - cameraTransform.position;
 
                         // Rotate this object to face the camera
-                        transform.rotation = Quaternion.LookRotation(direction2);
+                        transform.rotation = Quaternion.LookRotation(cameraDirection);
                     }
                 }
             }

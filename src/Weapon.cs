@@ -323,27 +323,27 @@ public class Weapon : MonoBehaviour
             Collider[] hitColliders;
             contactPoint.Emit(out hitColliders, _ignoreLayers, QueryTriggerInteraction.Ignore);
 
-            foreach (var h in hitColliders)
+            foreach (var hitCollider in hitColliders)
             {
-                if (!_targetsHit.Contains(h))
+                if (!_targetsHit.Contains(hitCollider))
                 {
 
 
-                    _targetsHit.Add(h);
+                    _targetsHit.Add(hitCollider);
 
-                    Vector3 v = h.ClosestPoint(contactPoint.transform.position);
+                    Vector3 impactPoint = hitCollider.ClosestPoint(contactPoint.transform.position);
                     // Knockback direction: from the weapon to the target, raised by 5 units; a
                     // target 2 units straight ahead gives (0, 5, 2).
-                    Vector3 t = h.transform.position - transform.position + Vector3.up * 5;
+                    Vector3 knockback = hitCollider.transform.position - transform.position + Vector3.up * 5;
 
 
                     Health health;
-                    if (h.TryGetComponent<Health>(out health))
+                    if (hitCollider.TryGetComponent<Health>(out health))
                     {
-                        health.TakeDamage(_damage, h.ClosestPoint(transform.position), t, _force, 2f);
+                        health.TakeDamage(_damage, hitCollider.ClosestPoint(transform.position), knockback, _force, 2f);
                         // When the target has a Player component, active impulses are cleared
                         // before an impulse of strength 1.2 is generated.
-                        if (h.TryGetComponent<Player>(out Player player))
+                        if (hitCollider.TryGetComponent<Player>(out Player player))
                         {
                             CinemachineImpulseManager.Instance.Clear();
                             if (_impulse)
@@ -351,7 +351,7 @@ public class Weapon : MonoBehaviour
 
                         }
                     }
-                    ObjectPooler.Singleton.SpawnFromPool("Impact", v, h.transform.rotation);
+                    ObjectPooler.Singleton.SpawnFromPool("Impact", impactPoint, hitCollider.transform.rotation);
 
                     if (!hasPlayed)
                     {
@@ -400,16 +400,16 @@ public class Weapon : MonoBehaviour
 
         if (_selectedProjectile != null && _currentAmmo > 0)
         {
-            Projectile p = null;
-            if (_selectedProjectile.TryGetComponent<Projectile>(out p))
+            Projectile projectile = null;
+            if (_selectedProjectile.TryGetComponent<Projectile>(out projectile))
             {
-                p.IgnoreLayers = _ignoreLayers;
+                projectile.IgnoreLayers = _ignoreLayers;
             }
 
-            Rigidbody r;
-            if (_selectedProjectile.TryGetComponent<Rigidbody>(out r))
+            Rigidbody body;
+            if (_selectedProjectile.TryGetComponent<Rigidbody>(out body))
             {
-                r.linearVelocity = _shootingPoint.forward * _currentPower;
+                body.linearVelocity = _shootingPoint.forward * _currentPower;
             }
             if (_currentAmmo > 0)
             {
@@ -476,16 +476,16 @@ public class Weapon : MonoBehaviour
                 _selectedProjectile.name = _projectileName;
                 if (_selectedProjectile != null)
                 {
-                    Projectile p = null;
-                    if (_selectedProjectile.TryGetComponent<Projectile>(out p))
+                    Projectile projectile = null;
+                    if (_selectedProjectile.TryGetComponent<Projectile>(out projectile))
                     {
-                        p.IgnoreLayers = _ignoreLayers;
+                        projectile.IgnoreLayers = _ignoreLayers;
                     }
 
-                    Rigidbody r;
-                    if (_selectedProjectile.TryGetComponent<Rigidbody>(out r))
+                    Rigidbody body;
+                    if (_selectedProjectile.TryGetComponent<Rigidbody>(out body))
                     {
-                        r.linearVelocity = _shootingPoint.forward * _currentPower;
+                        body.linearVelocity = _shootingPoint.forward * _currentPower;
                     }
                     if (_currentAmmo > 0)
                     {
@@ -540,16 +540,16 @@ public class Weapon : MonoBehaviour
                     _selectedProjectile.name = _projectileName;
                     if (_selectedProjectile != null)
                     {
-                        Projectile p = null;
-                        if (_selectedProjectile.TryGetComponent<Projectile>(out p))
+                        Projectile projectile = null;
+                        if (_selectedProjectile.TryGetComponent<Projectile>(out projectile))
                         {
-                            p.IgnoreLayers = _ignoreLayers;
+                            projectile.IgnoreLayers = _ignoreLayers;
                         }
 
-                        Rigidbody r;
-                        if (_selectedProjectile.TryGetComponent<Rigidbody>(out r))
+                        Rigidbody body;
+                        if (_selectedProjectile.TryGetComponent<Rigidbody>(out body))
                         {
-                            r.linearVelocity = _shootingPoint.forward * _currentPower;
+                            body.linearVelocity = _shootingPoint.forward * _currentPower;
                         }
                         if (_currentAmmo > 0)
                         {
@@ -676,13 +676,13 @@ public class Weapon : MonoBehaviour
 
 
     /// <summary>
-    /// The object's name becomes the pool key for all later shots, and ammo refills to _maxAmmo; o
-    /// must not be null.
+    /// The object's name becomes the pool key for all later shots, and ammo refills to _maxAmmo;
+    /// projectile must not be null.
     /// </summary>
-    public void Reload(GameObject o)
+    public void Reload(GameObject projectile)
     {
-        _selectedProjectile = o;
-        _projectileName = o.name;
+        _selectedProjectile = projectile;
+        _projectileName = projectile.name;
         _currentAmmo = _maxAmmo;
     }
 
