@@ -12,7 +12,7 @@ public class Collector : MonoBehaviour
 
     private Action<int> _onCoinCollected;
 
-    public int CointCount
+    public int CoinCount
     {
         get => _coinCount;
         set { _coinCount = value; _onCoinCollected?.Invoke(_coinCount); }
@@ -31,7 +31,7 @@ public class Collector : MonoBehaviour
     {
         if (type == "Coin")
         {
-            CointCount += amount;
+            CoinCount += amount;
             GameManager.Singleton.CoinsCollected += 1;
         }
         else if (type == "Heart")

@@ -337,7 +337,7 @@ public class Enemy : MonoBehaviour
 
     void DetectTarget() { }
 
-    void Die(int _currentHealth, Vector3 point, Vector3 direction, float power)
+    void Die(int health, Vector3 point, Vector3 direction, float power)
     {
         if (_isSquished)
         {

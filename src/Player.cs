@@ -603,7 +603,7 @@ public class Player : MonoBehaviour
             _frontChecker.Emit(out Collider[] cols);
 
             bool canAttack = true;
-            bool hasPickedUpAntenna = false;
+            bool hasPickedUp = false;
 
             foreach (var col in cols)
             {
@@ -618,10 +618,10 @@ public class Player : MonoBehaviour
 
                     string layerName = LayerMask.LayerToName(col.gameObject.layer);
 
-                    if (!hasPickedUpAntenna && layerName.Equals("Pickup"))
+                    if (!hasPickedUp && layerName.Equals("Pickup"))
                     {
                         ManageLoadout("Pick Up", col);
-                        hasPickedUpAntenna = true;
+                        hasPickedUp = true;
                     }     
 
                     if (layerName.Equals("Pickup") || layerName.Equals("Interact"))
@@ -897,7 +897,7 @@ public class Player : MonoBehaviour
     }
 
     //Life
-    private void TakeDamage( int damge, Vector3 direction, float power, float recoverTime)
+    private void TakeDamage( int damage, Vector3 direction, float power, float recoverTime)
     {
         if (_health.IsStunned)
         {

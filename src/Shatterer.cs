@@ -46,7 +46,7 @@ public class Shatterer : MonoBehaviour
         }
     }
 
-    public void Explode(int num, Vector3 explosionPoint, Vector3 explosionDirection, float power)
+    public void Explode(int health, Vector3 explosionPoint, Vector3 explosionDirection, float power)
     {
         if (!_hasExploded)
         {

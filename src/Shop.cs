@@ -27,7 +27,7 @@ public class Shop : MonoBehaviour
 
     private void Update()
     {
-        if (GameManager.Singleton.Player.Collector.CointCount >= _price)
+        if (GameManager.Singleton.Player.Collector.CoinCount >= _price)
         {
             _txtBubble.Sentences = new string[1] { "A fine choice! Come back anytime." };
         }
@@ -35,10 +35,10 @@ public class Shop : MonoBehaviour
 
     private void Buy()
     {
-        if (_activator && GameManager.Singleton.Player.Collector.CointCount >= _price && _lootBox.HasLoot)
+        if (_activator && GameManager.Singleton.Player.Collector.CoinCount >= _price && _lootBox.HasLoot)
         {
             _lootBox.DropLoot();
-            GameManager.Singleton.Player.Collector.CointCount -= _price;
+            GameManager.Singleton.Player.Collector.CoinCount -= _price;
         }
     }
 }

@@ -28,7 +28,7 @@ public class UIManager : MonoBehaviour
     private Stack<GameObject> _hearts;
     private Stack<GameObject> _heartBars;
     [SerializeField] private GameObject _coinCount;
-    public GameObject GemCount => _coinCount;
+    public GameObject CoinCount => _coinCount;
     [SerializeField] private GameObject _loadout;
     [SerializeField] private GameObject _weaponIcon;
     public GameObject WeaponIcon => _weaponIcon;
@@ -166,7 +166,7 @@ public class UIManager : MonoBehaviour
             iconImage.sprite = sprite;
         }
     }
-    private void ShowGameOver(int num, Vector3 point, Vector3 dir, float power)
+    private void ShowGameOver(int health, Vector3 point, Vector3 dir, float power)
     {
         if (_gameOver)
         {

@@ -118,7 +118,7 @@ public class WorldTests
         Game.Start();
         var coin = Level.Pickup("Coin", 5, new Vector3(0, 1, 3));
         Walk(W, () => Z > 3);
-        Assert.Equal(5, P.Collector.CointCount);
+        Assert.Equal(5, P.Collector.CoinCount);
         Assert.Equal(1, GameManager.Singleton.CoinsCollected);
         Assert.Equal("5", GameObject.Find("Coin Count").GetComponent<TextMeshProUGUI>().text);
         Assert.True(coin.GetComponent<AudioSource>().isPlaying);
@@ -130,7 +130,7 @@ public class WorldTests
         coin.transform.position = P.transform.position + Vector3.up;
         coin.SetActive(true);
         Host.Step();
-        Assert.Equal(10, P.Collector.CointCount);
+        Assert.Equal(10, P.Collector.CoinCount);
     }
 
     [Fact]
@@ -150,7 +150,7 @@ public class WorldTests
         Assert.Equal(P.Health.MaxHealth, P.Health.CurrentHealth);
         Assert.Equal(1, GameManager.Singleton.TicketsCollected);
         Assert.Equal("Objective 1: Collect 3 train tickets (1/3)", UIManager.Singleton.ObjectiveTickets.text);
-        Assert.Equal(1, P.Collector.CointCount);
+        Assert.Equal(1, P.Collector.CoinCount);
         Assert.False(far.transform.GetChild(0).gameObject.activeSelf);
         far.transform.position = new Vector3(0, 1, 30);
         Host.Step();
