@@ -128,10 +128,10 @@ namespace PelneNix.Movement
                 _canFallInternal = true;
             }
 
-            var mainCamera = GameObject.Find("Camera").GetComponent<CinemachineBrain>();
-            if (mainCamera != null && mainCamera.ActiveVirtualCamera != null)
+            var brain = GameObject.Find("Camera").GetComponent<CinemachineBrain>();
+            if (brain != null && brain.ActiveVirtualCamera != null)
             {
-                var cineCam = mainCamera.ActiveVirtualCamera;
+                var cineCam = brain.ActiveVirtualCamera;
                 _relativePoint = (cineCam as CinemachineVirtualCameraBase)?.gameObject.transform;
             }
 
