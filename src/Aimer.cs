@@ -164,40 +164,11 @@ public class Aimer : MonoBehaviour
 
     /// <summary>
     /// Its signature matches Health.OnDamageTaken so that StartMe can subscribe it. The damage
-    /// values are ignored and the work is the same as CancelAim().
+    /// values are ignored and CancelAim() does the work.
     /// </summary>
     private void CancelAim(int health, Vector3 direction, float power, float recoverTime)
     {
-        if (_isAiming)
-        {
-            if (GameManager.Singleton.Player.gameObject == gameObject)
-            {
-                GameManager.Singleton.Cam.IsZoomingIn = false;
-                GameManager.Singleton.Cam.FollowSpeed = 4.5f;
-
-                if (GameManager.Singleton.Cam.CanRotateAroundTarget)
-                {
-                    GameManager.Singleton.Cam.CanRotateAroundTarget = false;
-                }
-
-                if (GameManager.Singleton.Cam.IsZoomingIn)
-                {
-                    GameManager.Singleton.Cam.IsZoomingIn = false;
-                }
-
-                UIManager.Singleton.Reticle.SetActive(false);
-            }
-
-            if (_aimConstraint)
-            {
-                if (_aimConstraint.weight != 0)
-                {
-                    SetAimConstraintWeight(0);
-                }
-            }
-
-            _isAiming = false;
-        }
+        CancelAim();
     }
 
     /// <summary>
